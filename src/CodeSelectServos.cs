@@ -1,0 +1,37 @@
+using SimpleJSON;
+
+/// <summary>
+/// Block that sets the selected servo ports to the attached value, 0 when nothing is attached.
+/// </summary>
+public class CodeSelectServos : CodeWithOptionGroup
+{
+	protected override void CustomizeSettings()
+	{
+		OptionData[] datas = new OptionData[4];
+		datas[0].label = ServoPort.A.ToString();
+		datas[0].value = ServoPort.A;
+		datas[1].label = ServoPort.B.ToString();
+		datas[1].value = ServoPort.B;
+		datas[2].label = ServoPort.C.ToString();
+		datas[2].value = ServoPort.C;
+		datas[3].label = ServoPort.D.ToString();
+		datas[3].value = ServoPort.D;
+
+		optionGroup = settingsPopup.AddOptionGroup(datas, true);
+		
+		base.CustomizeSettings();
+	}
+
+	protected override string GenerateComponentCode()
+	{
+		string code = "brain.setServos(\"" + optionGroup.DisplayValue() + "\", ";
+		if(valueConnectionA != null && valueConnectionA.attachedConnection != null){
+			code += valueConnectionA.attachedConnection.parentComponent.GenerateCode();
+		}
+		else{
+			code += "0";
+		}
+		code += ");";
+		return CodeGenerator.Line(code);
+	}
+}

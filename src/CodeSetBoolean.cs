@@ -1,0 +1,25 @@
+/// <summary>
+/// Customize this code component.
+/// </summary>
+public class CodeSetBoolean : CodeWithVariable {
+
+	/// <summary>
+	/// Constructor for CodeSetBoolean.
+	/// </summary>
+	public CodeSetBoolean () : base () {
+	}
+
+	/// <summary>
+	/// Generate the code for this component and its children.
+	/// </summary>
+	protected override string GenerateComponentCode () {
+		string code = CodeGenerator.userContentPrefix + CodeGenerator.userVariable + this.dropdown.selectedData.label + " = ";
+			// With no logic block attached the assignment is left without a right-hand side.
+			if (this.logicConnection != null && this.logicConnection.attachedConnection != null) {
+				code += this.logicConnection.attachedConnection.parentComponent.GenerateCode ();
+			}
+		code += ";";
+		return CodeGenerator.Line (code);
+	}
+
+}

@@ -105,7 +105,7 @@ public class UserControlButton : UserControlComponent
 
 	protected override void CustomizeSettings ()
 	{
-		Dropdown.OptionData[] data = new Dropdown.OptionData[5];
+		OptionData[] data = new OptionData[5];
 		data[0].label = "Blank";
 		data[0].value = ButtonOptions.Blank;
 		data[1].label = "Up";

@@ -11,7 +11,7 @@ public class PhysicalSensorLight : PhysicalSensorComponent
 	
 	protected override void CustomizeSettings(){
 		// Offers sensor ports 0 to 5, each labelled with its own index.
-		Dropdown.OptionData[] data = new Dropdown.OptionData[6];
+		OptionData[] data = new OptionData[6];
 		for(int i=0,l=data.Length;i<l;i++){
 			data[i].label = i.ToString();
 			data[i].value = i;

@@ -11,7 +11,7 @@ public class PhysicalSensorUltrasonic : PhysicalSensorComponent
 	private float fillVal;
 	
 	protected override void CustomizeSettings(){
-		Dropdown.OptionData[] data = new Dropdown.OptionData[6];
+		OptionData[] data = new OptionData[6];
 		for(int i=0,l=data.Length;i<l;i++){
 			data[i].label = i.ToString();
 			data[i].value = i;

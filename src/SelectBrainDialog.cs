@@ -14,7 +14,7 @@ public class SelectBrainDialog : MonoBehaviour {
     {
         // OptionData entries are written in place without being constructed first, which works
         // only if OptionData is a struct.
-        Dropdown.OptionData[] data = new Dropdown.OptionData[1];
+        OptionData[] data = new OptionData[1];
         data[0].label = "No Brains Found";
         // An empty value marks the placeholder entry, and the Yes handler ignores it.
         data[0].value = string.Empty;
@@ -26,10 +26,10 @@ public class SelectBrainDialog : MonoBehaviour {
 
     public void RefreshList ()
     {
-        Dropdown.OptionData[] data;
+        OptionData[] data;
         if (BrainManager.Instance.foundBLEDevices.Count > 0)
         {
-            data = new Dropdown.OptionData[BrainManager.Instance.foundBLEDevices.Count];
+            data = new OptionData[BrainManager.Instance.foundBLEDevices.Count];
 
             int i = 0;
             // The list follows the dictionary's key order. Each label reads "name : id", and the
@@ -44,7 +44,7 @@ public class SelectBrainDialog : MonoBehaviour {
         }
         else
         {
-            data = new Dropdown.OptionData[1];
+            data = new OptionData[1];
             data[0].label = "No Brains Found";
             data[0].value = string.Empty;
         }

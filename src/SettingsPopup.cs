@@ -127,7 +127,7 @@ public class SettingsPopup : MonoBehaviour {
 		return myDropdown;
 	}
 	
-	public OptionGroup AddOptionGroup(OptionData[] data, bool allowMultiple) {
+	public OptionGroup AddOptionGroup(OptionData[] data, bool allowMultiple = false) {
 		transform.localScale = Vector3.one;
 		OptionGroup myOptionGroup = Instantiate(optionGroupPrefab) as OptionGroup;
 		

@@ -185,7 +185,7 @@ public class TitleUIManager : MonoBehaviour
         codeView.SetCode(GenerateCode());
 
         // The cortex sensor types are refreshed from the code generator on every map change.
-        BrainManager.Instance.UpdateCortexSensorTypes(CodeGenerator.GetSensorTypes());
+        BrainManager.Instance.UpdateCortexSensorTypes(CodeGenerator.GetSensorTypes(StatusMenu.debugMode));
 
         projectHasChanged = true;
     }
@@ -303,7 +303,7 @@ public class TitleUIManager : MonoBehaviour
 
     private void GoToMainMenu(string tabName, bool disableOtherItems = false, bool center = false)
     {
-        StatusMenu.HideSelectBrainDialog();
+        StatusMenu.HideSelectBrainDialog(false);
 
         MainMenuSelected = tabName;
 

@@ -1,0 +1,7 @@
+/// <summary>
+/// A connector joins only one of the other gender.
+/// </summary>
+public enum ConnectionGender {
+	Male,
+	Female
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+
+/// <summary>
+/// Moves a whole hierarchy to a layer (which cameras draw it) or a sorting layer (its draw order).
+/// </summary>
+public class Layering {
+
+	/// <summary>
+	/// Sets the layer of obj and every child; with includeInactive false, inactive children keep
+	/// theirs. Inactive children are included by default, so rows built into a closed list get the
+	/// list's layer too.
+	/// </summary>
+	public static void SetLayerRecursive(GameObject obj, int layer, bool includeInactive = true) {
+		foreach (Transform t in obj.GetComponentsInChildren<Transform>(includeInactive)) {
+			t.gameObject.layer = layer;
+		}
+	}
+
+	/// <summary>
+	/// Meant to draw obj and its children on sorting layer sortingLayer, above lower layers. The
+	/// renderers here have no sorting layer setting, so nothing is changed: the settings popups
+	/// that ask for layer 1 are already drawn in front through their z (OffsetSettingsHolder).
+	/// </summary>
+	public static void SetSortingLayerRecursive(GameObject obj, int sortingLayer, bool includeInactive) {
+	}
+}

@@ -14,11 +14,12 @@ public class BrainManager : MonoBehaviour
 				public const string FRIENDLY_STATE_MISSED_HEARTBEAT = "Check Connections, Compile";
 
 				public static bool useDevCompiler = false;
+				public static string compileServerURL = null; // when set, used instead of the addresses below
 				public static string serverURL 
 				{
 								get 
 								{
-												return useDevCompiler ? "http://dev-compiler.example:5000" : "http://203.0.113.10:5000";
+												return compileServerURL != null ? compileServerURL : useDevCompiler ? "http://dev-compiler.example:5000" : "http://203.0.113.10:5000";
 								}
 				}
 				public static string compileURL

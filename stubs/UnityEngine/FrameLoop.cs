@@ -121,7 +121,7 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			foreach (GameObject go in GameObject.All.ToArray())
-				if (go.transform.parent == null)
+				if (go && go.transform.parent == null) // a child of a root destroyed before is gone already
 					DestroyNow(go);
 			GameObject.All.Clear();
 			lock (posted)

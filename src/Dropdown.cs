@@ -93,7 +93,6 @@ public class Dropdown : MonoBehaviour {
 			foreach (ListItem item in listItems) {
 				item.OnClickUIItem -= HandleOnClickUIItem;
 				Destroy(item.gameObject);
-				selectedListItem = null;
 			}
 		}
 		
@@ -155,7 +154,7 @@ public class Dropdown : MonoBehaviour {
 			// The previous selection is compared by value, so a rebuilt list re-selects the same
 			// option at its new index.
 			if (selectedListItem != null) {
-				if (optionData.value == selectedListItem.data.value) {
+				if (optionData.value.Equals(selectedListItem.data.value)) {
 					selectedIndex = i;
 				}
 			}

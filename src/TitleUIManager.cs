@@ -239,13 +239,13 @@ public class TitleUIManager : MonoBehaviour
                     return "You are missing a logic component. Make sure all your logic statements are complete.";
                 }
 
-                if (c.type == ConnectionType.Logic)
+                // Parentheses are counted once per logic expression: over the whole subtree under the
+                // logic connection of a block that does not itself hang in a logic chain.
+                if (c.type == ConnectionType.Logic && (c.parentComponent.childConnection == null || c.parentComponent.childConnection.type != ConnectionType.Logic))
                 {
                     CodeLeftParenthesis[] lefts = c.gameObject.GetComponentsInChildren<CodeLeftParenthesis>(true);
                     CodeRightParenthesis[] rights = c.gameObject.GetComponentsInChildren<CodeRightParenthesis>(true);
 
-                    // Parentheses are counted over the whole subtree under each logic connection,
-                    // so nested ones are counted too.
                     if (lefts.Length != rights.Length)
                     {
                         return "You are missing a parenthesis component. Make sure you have matching open and closes parenthesis.";

@@ -40,9 +40,13 @@ public class TrashCan : MonoBehaviour {
 	public void Show() {
 		ShowState(TrashCanState.Closed);
 		
-		// Only scale up from zero when coming back from hidden, so calling Show again while
-		// visible does not restart the pop-in.
-		if (!gameObject.activeSelf) {
+		// Only scale up from zero when coming back from hidden or hiding, so calling Show again
+		// while visible does not restart the pop-in; a hide still running is stopped first.
+		if (!gameObject.activeSelf || hiding) {
+			hiding = false;
+			HOTween.Kill(closedState.transform);
+			HOTween.Kill(openState.transform);
+			HOTween.Kill(confirmState.transform);
 			closedState.transform.localScale = Vector3.zero;
 			openState.transform.localScale = Vector3.zero;
 			confirmState.transform.localScale = Vector3.zero;

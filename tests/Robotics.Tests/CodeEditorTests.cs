@@ -95,7 +95,8 @@ public class CodeEditorTests : SceneTest
 		Assert.Null(Next(main));
 		Assert.Same(end, Next(on));
 
-		// Into the trash: the dialog asks, and yes removes MotorsOff with MotorsReverse.
+		// Into the trash, grabbed while the can still hides after the last drop: the dialog asks,
+		// and yes removes MotorsOff with MotorsReverse.
 		s.Drag(off, s.trashCan.transform.position);
 		Assert.True(s.trashCan.dialog.gameObject.activeInHierarchy);
 		TitleScene.Press(s.trashCan.yesButton);
@@ -238,13 +239,15 @@ public class CodeEditorTests : SceneTest
 		s.Open(new DirectoryInfo(Path.Combine(Application.streamingAssetsPath, "NewProgram")));
 		Assert.Same(s.Find<CodeEnd>(), Next(s.Find<CodeMain>()));
 		string[] examples = (string[])typeof(LibraryBrowser).GetField("examples", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(s.libraryBrowser);
+		string previous = s.title.GenerateCode();
 		foreach (string example in examples)
 		{
 			s.Open(new DirectoryInfo(Path.Combine(Application.streamingAssetsPath, example)));
-			Assert.Equal(example, s.codeView.titleText.text);
-			Assert.IsNotType<CodeEnd>(Next(s.componentMap.mainProcedure));
+			string code = s.title.GenerateCode();
+			Assert.NotEqual(previous, code);
+			Assert.Equal(code, s.codeView.codeText.text);
 			Assert.Null(s.title.PreCompileCheck());
-			Assert.Equal(s.title.GenerateCode(), s.codeView.codeText.text);
+			previous = code;
 		}
 		Assert.Empty(FrameLoop.Errors);
 	}

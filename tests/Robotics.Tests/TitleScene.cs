@@ -9,8 +9,9 @@ using UnityEngine;
 /// not written as assets). Prefabs sit under the inactive <see cref="prefabs"/> holder; the scene
 /// is built inactive and woken at once, as a scene load does. Both cameras sit at the origin, so a
 /// mouse position is a world point; UI lies at z 10..40, the maps at z 100, the pan button at z 500.
-/// Other parts (TitleScene.Users.cs, .Controls.cs, .Status.cs) may add members and fill in
-/// <see cref="Extend"/>, which runs before the scene wakes.
+/// Other parts (TitleScene.Users.cs, .Controls.cs, .Status.cs) may add members and fill in their
+/// Build* hook, which runs before the scene wakes (BuildControls before the control prefabs are
+/// handed to the ControlMap, so it may add to <see cref="controls"/>).
 /// </summary>
 public partial class TitleScene
 {
@@ -75,7 +76,9 @@ public partial class TitleScene
 		{ "chainF", new object[] { "logicConnection", ConnectionType.Logic, ConnectionRole.Parent, ConnectionGender.Female, ConnectionBranch.Main, 60, 0 } }
 	};
 
-	partial void Extend();
+	partial void BuildUsers();
+	partial void BuildControls();
+	partial void BuildStatus();
 
 	public TitleScene()
 	{
@@ -96,6 +99,7 @@ public partial class TitleScene
 		Go("CaptureCamera", title.transform).AddComponent<Camera>().gameObject.AddComponent<Capture>();
 		title.UICamera = Add<tk2dCamera>(root, "UICamera");
 		title.UICamera.gameObject.AddComponent<Camera>();
+		title.UICamera.gameObject.tag = "MainCamera";
 		title.WindowCamera = Add<tk2dCamera>(root, "WindowCamera");
 		title.WindowCamera.gameObject.AddComponent<Camera>();
 		Box(Go("WindowPanButton", title.WindowCamera.transform, 0, 0, 500), 4096, 4096);
@@ -137,7 +141,7 @@ public partial class TitleScene
 		Add<tk2dClippedSprite>(sideBG, "Arrow");
 		title.PulloutItem = Go("PulloutItem", prefabs);
 		Sliced(title.PulloutItem.transform, "ScrollButton", 358, 1416).gameObject.AddComponent<tk2dUIScrollableArea>();
-		Add<tk2dUIScrollbar>(title.PulloutItem.transform, "Scrollbar", 345, 0).scrollBarLength = 1396;
+		Add<tk2dUIScrollbar>(title.PulloutItem.transform, "Scrollbar", 345, 0);
 		Sliced(title.PulloutItem.transform, "Border", 360, 1416);
 
 		// Block prefabs, then one side-menu container per tab holding menu copies (layer 10) of them.
@@ -257,8 +261,10 @@ public partial class TitleScene
 		brain = Add<BrainManager>(root, "BrainManager");
 		brain.brainControllerPrefab = Add<BrainBridgeController>(prefabs, "BrainBridgeController");
 
+		BuildUsers();
+		BuildStatus();
+		BuildControls();
 		controlMap.controlComponentPrefabs = controls.ToArray();
-		Extend();
 		scene.SetActive(true);
 	}
 
@@ -271,8 +277,7 @@ public partial class TitleScene
 		tk2dUIManager ui = title.GetComponent<tk2dUIManager>();
 		bool settled = FrameLoop.RunUntil(delegate {
 			return !componentMap.isLoading && !controlMap.isLoading && !title.blocker.gameObject.activeSelf
-				&& ui.InputEnabled && !Holoville.HOTween.HOTween.IsTweening(componentMap.transform)
-				&& !Holoville.HOTween.HOTween.IsTweening(trashCan.confirmState.transform);
+				&& ui.InputEnabled && !Holoville.HOTween.HOTween.IsTweening(componentMap.transform);
 		}, 5f);
 		FrameLoop.RunFrame();
 		return settled;

@@ -51,6 +51,14 @@ public class CodeEditorTests : SceneTest
 		return block.transform.Find("Base/Content/Value").GetComponentInChildren<tk2dTextMesh>().text;
 	}
 
+	/// <summary>Opens the selected block's dropdown and taps the option with that label.</summary>
+	static void Pick(CodeComponent block, string label)
+	{
+		Dropdown dropdown = block.settingsHolder.GetComponentInChildren<Dropdown>();
+		TitleScene.Press(dropdown.valueBox);
+		TitleScene.Press(Array.Find(dropdown.GetComponentsInChildren<ListItem>(), item => item.data.label == label));
+	}
+
 	[Fact]
 	public void GeneratesTheSketchFromTheTemplateWithSensorInitsAndTypes()
 	{
@@ -117,15 +125,7 @@ public class CodeEditorTests : SceneTest
 		CodeComponent light = s.Find<CodeLightOn>();
 		s.Tap(light);
 		Assert.True(light.settingsHolder.GetComponentInChildren<SettingsPopup>() != null);
-		Dropdown dropdown = light.settingsHolder.GetComponentInChildren<Dropdown>();
-		TitleScene.Press(dropdown.valueBox);
-		foreach (ListItem item in dropdown.GetComponentsInChildren<ListItem>())
-		{
-			if (item.data.label == "3")
-			{
-				TitleScene.Press(item);
-			}
-		}
+		Pick(light, "3");
 		s.Settle();
 		Assert.Equal("3", Shown(light));
 		Assert.Contains("    brain.lightOn(3);\n", s.codeView.codeText.text);
@@ -273,15 +273,7 @@ public class CodeEditorTests : SceneTest
 			+ "," + Chain(B("CodeProcedure", Value("P3") + ",'x':'500','y':'-600'"), B("CodeEnd")));
 		CodeComponent call = s.Find<CodeCall>();
 		s.Tap(call);
-		Dropdown dropdown = call.settingsHolder.GetComponentInChildren<Dropdown>();
-		TitleScene.Press(dropdown.valueBox);
-		foreach (ListItem item in dropdown.GetComponentsInChildren<ListItem>())
-		{
-			if (item.data.label == "P2")
-			{
-				TitleScene.Press(item);
-			}
-		}
+		Pick(call, "P2");
 		Assert.Contains("    Cortex_Proc_P2();\n", s.title.GenerateCode());
 
 		s.Drag(Array.Find(s.componentMap.GetComponentsInChildren<CodeProcedure>(), p => p.GetValue() == "P1"), s.trashCan.transform.position);

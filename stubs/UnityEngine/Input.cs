@@ -33,7 +33,16 @@ namespace UnityEngine
 
 	public class Compass
 	{
-		public bool enabled;
+		// Whether the device has a compass (set by a test); without one, enabling it has no effect.
+		public bool present;
+		bool on;
+
+		public bool enabled
+		{
+			get { return on; }
+			set { on = value && present; }
+		}
+
 		public float magneticHeading;
 	}
 

@@ -149,6 +149,10 @@ public class ControlComponent : MonoBehaviour {
 	{
 		LoadSettings();
 
+		// Cleared after the first refresh, so later refreshes keep what the user changed or sent
+		// instead of reapplying the loaded settings.
+		loadedSettings = null;
+
 		UpdateValue();
 	}
 
@@ -397,10 +401,6 @@ public class ControlComponent : MonoBehaviour {
 		{
 			settingsPopup.Show();
 			RefreshSettings();
-
-			// Cleared after the first refresh, so later refreshes keep what the user changed
-			// instead of reapplying the loaded settings.
-			loadedSettings = null;
 		}
 	}
 

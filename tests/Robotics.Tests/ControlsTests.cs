@@ -316,6 +316,18 @@ public class ControlsTests : SceneTest
 	}
 
 	[Fact]
+	public void AWidgetFromASavedProjectKeepsWhatItSendsAcrossTabChanges()
+	{
+		Start("UserControlToggle {'name':'T','controlData':[{'name':'T','index':'1','value':'0'}]}");
+		Run();
+		TitleScene.Press(Item(Widgets[0], "."));
+		Tab("Build");
+		Tab("Controls");
+		Assert.Equal("T#1=1023", Channels(s.controlMap.GetControlData()));
+		Assert.Empty(FrameLoop.Errors);
+	}
+
+	[Fact]
 	public void VirtualSensorsWarnWhenThePhoneLacksTheSensorAndCarryNoReading()
 	{
 		Start(Virtuals.Split(' '));

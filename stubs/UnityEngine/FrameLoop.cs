@@ -130,6 +130,9 @@ namespace UnityEngine
 			routines.Clear();
 			Input.Reset();
 			Microphone.End(null);
+			Microphone.devices = new string[0];
+			Microphone.level = 0f;
+			SystemInfo.supportsAccelerometer = false;
 			Time.timeScale = 1f;
 			Application.loadedLevelName = "";
 			if (OnReset != null)

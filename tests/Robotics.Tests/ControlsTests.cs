@@ -39,14 +39,6 @@ public class ControlsTests : SceneTest
 		s.Settle();
 	}
 
-	public override void Dispose()
-	{
-		Microphone.devices = new string[0];
-		Microphone.level = 0;
-		SystemInfo.supportsAccelerometer = false;
-		base.Dispose();
-	}
-
 	List<ControlComponent> Widgets
 	{
 		get { return s.controlMap.componentList; }

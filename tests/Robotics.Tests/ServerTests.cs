@@ -1,12 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -15,42 +9,6 @@ using Xunit;
 /// </summary>
 public class ServerTests : SceneTest
 {
-	/// <summary>stubs/Servers (built with the tests) running on a free loopback port; keeps what it prints.</summary>
-	sealed class Server : IDisposable
-	{
-		public readonly string url;
-		readonly Process process;
-		readonly StringBuilder output = new StringBuilder();
-
-		public Server()
-		{
-			url = "http://127.0.0.1:" + FreePort();
-			ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Servers.dll") + "\" " + url.Substring(url.LastIndexOf(':') + 1));
-			start.RedirectStandardOutput = true;
-			process = Process.Start(start);
-			process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
-			process.BeginOutputReadLine();
-			Assert.True(SpinWait.SpinUntil(() => Output.Contains("listening"), 10000), "the server did not start");
-		}
-
-		public string Output { get { lock (output) return output.ToString(); } }
-
-		public void Dispose()
-		{
-			process.Kill();
-			process.WaitForExit();
-		}
-	}
-
-	static int FreePort()
-	{
-		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-		listener.Start();
-		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-		listener.Stop();
-		return port;
-	}
-
 	/// <summary>
 	/// What the Title scene holds for the brain: BrainManager and its brainControllerPrefab, a
 	/// BrainBridgeController kept under an inactive holder. (BrainScene may take this over.)
@@ -75,7 +33,7 @@ public class ServerTests : SceneTest
 	[Fact]
 	public void CompileSketchKeepsTheServersHex()
 	{
-		using (Server server = new Server())
+		using (CompileServer server = new CompileServer())
 		{
 			BrainManager.compileServerURL = server.url;
 			BrainManager brain = BuildBrain();
@@ -96,7 +54,7 @@ public class ServerTests : SceneTest
 		BrainManager brain = BuildBrain();
 		string failed = null;
 		brain.OnCompileFail = s => failed = s;
-		using (Server server = new Server())
+		using (CompileServer server = new CompileServer())
 		{
 			BrainManager.compileServerURL = server.url;
 			brain.CompileSketch("");
@@ -113,7 +71,7 @@ public class ServerTests : SceneTest
 	[Fact]
 	public void SessionErrorPostsTheSessionThenItsLog()
 	{
-		using (Server server = new Server())
+		using (CompileServer server = new CompileServer())
 		{
 			BrainManager brain = BuildBrain();
 			brain.brainControllerPrefab.debugLogServerUrl = server.url;
@@ -139,7 +97,7 @@ public class ServerTests : SceneTest
 		ui.AddComponent<ULSUIManager>().dialog = new GameObject("Dialog").transform;
 		ui.SetActive(true);
 		ULSUIManager.isOnline = false;
-		using (Server server = new Server())
+		using (CompileServer server = new CompileServer())
 		{
 			BrainManager.compileServerURL = server.url;
 			ULSUIManager.ULSManager.StartCoroutine(ULSUIManager.ULSManager.CheckInternet(true, BrainManager.serverURL));

@@ -600,7 +600,7 @@ public partial class TitleScene
 	StatusTray Tray(Transform ui, List<tk2dUIItem> buttons)
 	{
 		StatusTray tray = Add<StatusTray>(ui, "StatusTray", 0, -768, 10);
-		tray.UICamera = title.UICamera;
+		tray.UICamera = ui.GetComponent<tk2dCamera>();
 		tray.titleManager = title;
 		tk2dUIItem tab = Add<tk2dUIItem>(tray.transform, "Tab", 0, 40);
 		Add<tk2dTextMesh>(tab.transform, "TabText");

@@ -69,16 +69,14 @@ public class SaveView : MonoBehaviour {
         {
             if (nameEntry.textValue.Length > 0)
             {
-                // The name is stored before the existence check, so a rejected duplicate still
-                // becomes saveName and shows on the Save page later.
-                saveName = nameEntry.textValue;
-                if (titleManager.ProgramExists(saveName))
+                if (titleManager.ProgramExists(nameEntry.textValue))
                 {
                     string[] buttonNames = { "Continue-Continue" };
                     ULSUIManager.ShowDialog("There is already a project with this name. Please choose another name.", buttonNames, false);
                 }
                 else
                 {
+                    saveName = nameEntry.textValue;
                     titleManager.Save(saveName);
                 }
             }

@@ -592,7 +592,7 @@ public partial class TitleScene
 		{
 			typeof(T).GetField(part).SetValue(tile, Add<tk2dSprite>(tile.transform, part));
 		}
-		typeof(T).GetField("drag").SetValue(tile, tile.transform);
+		typeof(T).GetField("drag").SetValue(tile, Go("Drag", tile.transform).transform);
 		return tile;
 	}
 

@@ -23,7 +23,7 @@ public class UsersLibraryTests : SceneTest
 		return JSON.Parse(File.ReadAllText(Path.Combine(userDir, ".user_settings.json")));
 	}
 
-	static string Chain()
+	static string MainEnd()
 	{
 		return "{'type':'CodeMain','mainProcConn':{'type':'CodeEnd'}}";
 	}
@@ -67,6 +67,14 @@ public class UsersLibraryTests : SceneTest
 		Assert.Equal("Bob already exists.", dialog.nameError.text);
 		Assert.Null(s.title.currentUserDirectory);
 		Assert.Single(Directory.GetDirectories(Users()));
+
+		// The reopened dialog forgot Pink: a user made without choosing is Orange.
+		dialog.nameEntry.textInput.Text = "ann";
+		FrameLoop.RunFrame();
+		TitleScene.Press(dialog.yesButton);
+		s.Settle();
+		Assert.Equal("Orange", (string)Settings(Users("Ann"))["color"]);
+		Assert.Equal("Ann", s.title.currentUserDirectory.Name);
 		Assert.Empty(FrameLoop.Errors);
 	}
 
@@ -139,7 +147,7 @@ public class UsersLibraryTests : SceneTest
 		}
 		s = new TitleScene();
 		s.User("Tester");
-		s.Project("b", Chain());
+		s.Project("b", MainEnd());
 		Assert.Equal(new List<string> { "New ...", "A", "b", "c", "Accelerometer", "Infrared" }, TitleScene.Page(s.libraryBrowser));
 		Assert.False(s.libraryBrowser.prevButton.gameObject.activeSelf);
 		TitleScene.Press(s.libraryBrowser.nextButton);
@@ -203,7 +211,7 @@ public class UsersLibraryTests : SceneTest
 	{
 		s = new TitleScene();
 		s.User("Tester");
-		s.Open(s.Project("Trip", Chain()));
+		s.Open(s.Project("Trip", MainEnd()));
 		s.DropNew("CodeBeep", new Vector2(400, -200));
 		s.Menu("Save");
 		Assert.Equal("Trip", s.saveView.projectTitle.text);
@@ -233,8 +241,8 @@ public class UsersLibraryTests : SceneTest
 	{
 		s = new TitleScene();
 		s.User("Tester");
-		string other = File.ReadAllText(Path.Combine(s.Project("Other", Chain()).FullName, "text.json"));
-		s.Open(s.Project("Trip", Chain()));
+		string other = File.ReadAllText(Path.Combine(s.Project("Other", MainEnd()).FullName, "text.json"));
+		s.Open(s.Project("Trip", MainEnd()));
 		s.DropNew("CodeBeep", new Vector2(400, -200));
 		SaveAs("Other");
 		s.Answer("Continue");
@@ -244,6 +252,106 @@ public class UsersLibraryTests : SceneTest
 		TitleScene.Press(s.saveView.saveSaveButton);
 		Assert.Equal(other, Saved("Other"));
 		Assert.Contains("CodeBeep", Saved("Trip"));
+		Assert.Empty(FrameLoop.Errors);
+	}
+
+	[Fact]
+	public void ADialogShowsItsMessageAndButtonsAndAnswersOnceWithTheButtonName()
+	{
+		s = new TitleScene();
+		s.Settle();
+		List<string> answers = new List<string>();
+		ULSUIManager.DialogButtonCallback answer = answers.Add;
+		ULSUIManager.OnDialogButtonCallback += answer;
+		try
+		{
+			ULSUIManager.ShowDialog("Keep it?", new string[] { "Not now-No", "Keep-it-Yes" });
+			Assert.True(s.dialogs.dialog.gameObject.activeSelf);
+			Assert.Equal("Keep it?", s.dialogs.messageText.text);
+			Transform buttons = s.dialogs.dialog.Find("Buttons");
+			List<string> shown = new List<string>();
+			foreach (Transform button in buttons)
+			{
+				shown.Add(button.name + ":" + button.GetComponentInChildren<tk2dTextMesh>().text);
+			}
+			Assert.Equal(new List<string> { "No:Not now", "Yes:Keep-it" }, shown);
+			s.Answer("Yes");
+			Assert.Equal(new List<string> { "Yes" }, answers);
+			Assert.False(s.dialogs.dialog.gameObject.activeSelf);
+			Assert.Equal(0, buttons.childCount);
+		}
+		finally
+		{
+			ULSUIManager.OnDialogButtonCallback -= answer;
+		}
+		Assert.Empty(FrameLoop.Errors);
+	}
+
+	[Fact]
+	public void ADialogAskedForWhileOneShowsWaitsAndAClickOffTheButtonsDoesNothing()
+	{
+		s = new TitleScene();
+		s.Settle();
+		List<string> answers = new List<string>();
+		ULSUIManager.DialogButtonCallback answer = answers.Add;
+		ULSUIManager.OnDialogButtonCallback += answer;
+		try
+		{
+			ULSUIManager.ShowDialog("First", new string[] { "OK-OK" });
+			ULSUIManager.ShowDialog("Second", new string[] { "No-No", "Yes-Yes" });
+			TitleScene.Mouse(new Vector2(0, 400), true);
+			TitleScene.Mouse(new Vector2(0, 400), false);
+			Assert.Equal("First", s.dialogs.messageText.text);
+			Assert.Empty(answers);
+			Assert.True(ULSInput.CaptureInputs);
+			s.Answer("OK");
+			Assert.Equal("Second", s.dialogs.messageText.text);
+			Assert.Null(s.dialogs.dialog.Find("Buttons/OK"));
+			s.Answer("No");
+			Assert.Equal(new List<string> { "OK", "No" }, answers);
+			Assert.False(s.dialogs.dialog.gameObject.activeSelf || ULSInput.CaptureInputs);
+		}
+		finally
+		{
+			ULSUIManager.OnDialogButtonCallback -= answer;
+		}
+		Assert.Empty(FrameLoop.Errors);
+	}
+
+	[Fact]
+	public void UsersFillFiveSlotsBesideNewUserThenSixAPageAndASwipePagesWithoutLoggingIn()
+	{
+		foreach (string name in new string[] { "Fay", "eve", "Dan", "Cat", "bob", "Ann" })
+		{
+			Directory.CreateDirectory(Users(name));
+		}
+		Application.platform = RuntimePlatform.OSXEditor;
+		s = new TitleScene();
+		Assert.Equal(new List<string> { "New User ...", "Ann", "bob", "Cat", "Dan", "eve" }, TitleScene.Page(s.usersBrowser));
+		Assert.True(s.usersBrowser.nextButton.gameObject.activeSelf);
+
+		tk2dUIItem cat = TitleScene.Tile(s.usersBrowser, "Cat");
+		Vector2 from = cat.transform.position;
+		TitleScene.Mouse(from, true);
+		tk2dUIManager.Press(cat, true);
+		for (int i = 1; i <= 6; i++)
+		{
+			TitleScene.Mouse(from - new Vector2(100 * i, 0), true);
+		}
+		FrameLoop.RunFor(0.3f);
+		TitleScene.Mouse(from - new Vector2(600, 0), false);
+		tk2dUIManager.Press(cat, false);
+		Assert.Equal(new List<string> { "Fay" }, TitleScene.Page(s.usersBrowser));
+		Assert.True(s.usersBrowser.prevButton.gameObject.activeSelf && !s.usersBrowser.nextButton.gameObject.activeSelf);
+		Assert.Null(s.title.currentUserDirectory);
+
+		// Let go away from the can, a lifted tile goes back in place and nothing is asked.
+		tk2dUIItem fay = TitleScene.Tile(s.usersBrowser, "Fay");
+		TitleScene.DragTile(fay, new Vector2(600, 300));
+		Assert.False(s.trashCan.dialog.gameObject.activeSelf);
+		Assert.Equal(Vector3.one, ((UserItem)fay).drag.localScale);
+		Assert.Equal(Vector3.zero, ((UserItem)fay).drag.localPosition);
+		Assert.True(Directory.Exists(Users("Fay")) && s.title.currentUserDirectory == null);
 		Assert.Empty(FrameLoop.Errors);
 	}
 }

@@ -135,6 +135,7 @@ namespace UnityEngine
 			SystemInfo.supportsAccelerometer = false;
 			Time.timeScale = 1f;
 			Application.loadedLevelName = "";
+			Application.platform = RuntimePlatform.LinuxPlayer;
 			if (OnReset != null)
 				OnReset();
 			Errors.Clear();

@@ -15,6 +15,7 @@ public abstract class SceneTest : IDisposable
 	protected SceneTest()
 	{
 		FrameLoop.Reset();
+		ULSInput.CaptureInputs = false;
 		dataPath = Path.Combine(Path.GetTempPath(), "robotics-test-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dataPath);
 		Environment.SetEnvironmentVariable(Application.PersistentDataPathVariable, dataPath);

@@ -95,17 +95,9 @@ public class StartupTests : SceneTest
 		Assert.Equal("Splash", Application.loadedLevelName);
 
 		// In the editor every start makes a fresh profile.
-		RuntimePlatform platform = Application.platform;
 		Application.platform = RuntimePlatform.OSXEditor;
-		try
-		{
-			Go("SaveManager").AddComponent<SaveManager>();
-			FrameLoop.RunFrame();
-		}
-		finally
-		{
-			Application.platform = platform;
-		}
+		Go("SaveManager").AddComponent<SaveManager>();
+		FrameLoop.RunFrame();
 		Assert.Equal("Not Logged In", SaveManager.PlayerSlots[0].Name);
 		Assert.Equal("Not Logged In", CryptoPlayerPrefs.GetString("Name-Slot-0"));
 		Assert.Empty(FrameLoop.Errors);

@@ -208,25 +208,17 @@ public class StatusTests : SceneTest
 		Assert.True(File.Exists(image));
 		Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, new List<byte>(File.ReadAllBytes(image)).GetRange(0, 4));
 
-		RuntimePlatform platform = Application.platform;
 		Application.platform = RuntimePlatform.OSXPlayer;
-		try
-		{
-			s.Settle();
-			TitleScene.Press(Array.Find(s.title.buttons, b => b.name == "Library"));
-			LibraryItem tile = null;
-			Assert.True(RunUntil(delegate {
-				tile = Array.Find(s.libraryBrowser.GetComponentsInChildren<LibraryItem>(), t => t.projectDirectoryInfo.Name == "Test");
-				return tile != null && tile.setupComplete;
-			}, 10));
-			tk2dSpriteFromTexture picture = tile.drag.Find("Image").GetComponent<tk2dSpriteFromTexture>();
-			Assert.Equal(Screen.height - 20, picture.texture.width);
-			Assert.False(tile.iconSprite.gameObject.activeSelf);
-		}
-		finally
-		{
-			Application.platform = platform;
-		}
+		s.Settle();
+		TitleScene.Press(Array.Find(s.title.buttons, b => b.name == "Library"));
+		LibraryItem tile = null;
+		Assert.True(RunUntil(delegate {
+			tile = Array.Find(s.libraryBrowser.GetComponentsInChildren<LibraryItem>(), t => t.projectDirectoryInfo.Name == "Test");
+			return tile != null && tile.setupComplete;
+		}, 10));
+		tk2dSpriteFromTexture picture = tile.drag.Find("Image").GetComponent<tk2dSpriteFromTexture>();
+		Assert.Equal(Screen.height - 20, picture.texture.width);
+		Assert.False(tile.iconSprite.gameObject.activeSelf);
 		Assert.Empty(FrameLoop.Errors);
 	}
 }

@@ -28,13 +28,6 @@ public class UsersLibraryTests : SceneTest
 		return "{'type':'CodeMain','mainProcConn':{'type':'CodeEnd'}}";
 	}
 
-	public override void Dispose()
-	{
-		ULSInput.CaptureInputs = false;
-		Application.platform = RuntimePlatform.LinuxPlayer;
-		base.Dispose();
-	}
-
 	[Fact]
 	public void NewUserWithAFreeLettersOnlyNameAndAColourIsMadeAndLoggedIn()
 	{

@@ -111,16 +111,8 @@ public partial class TitleScene
 		}
 		ControlComponent prefab = controls.Find(c => c.name == type);
 		string tab = prefab is UserControlComponent ? "Control" : prefab is PhysicalSensorComponent ? "PhysicalSensors" : "VirtualSensors";
-		Transform pullout = anchor.Find("PulloutMenu");
-		if (pullout == null || pullout.Find("ScrollButton/Container/" + type) == null)
-		{
-			Press(anchor.Find("SideMenu/" + tab).GetComponent<tk2dUIItem>());
-			Settle();
-			FrameLoop.RunFor(0.5f);
-			pullout = anchor.Find("PulloutMenu");
-		}
 		List<ControlComponent> before = new List<ControlComponent>(controlMap.componentList);
-		Drag(Corner(pullout.Find("ScrollButton/Container/" + type)), to);
+		Drag(Corner(PulloutItem(tab, type)), to);
 		return controlMap.componentList.Find(c => !before.Contains(c));
 	}
 

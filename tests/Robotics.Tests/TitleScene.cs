@@ -371,16 +371,8 @@ public partial class TitleScene
 				tab = spec.Split(' ')[1];
 			}
 		}
-		Transform pullout = anchor.Find("PulloutMenu");
-		if (pullout == null || pullout.Find("ScrollButton/Container/" + type) == null)
-		{
-			Press(anchor.Find("SideMenu/" + tab).GetComponent<tk2dUIItem>());
-			Settle();
-			FrameLoop.RunFor(0.5f);
-			pullout = anchor.Find("PulloutMenu");
-		}
 		List<CodeComponent> before = new List<CodeComponent>(componentMap.gameObject.GetComponentsInChildren<CodeComponent>(true));
-		Drag(pullout.Find("ScrollButton/Container/" + type), to);
+		Drag(PulloutItem(tab, type), to);
 		foreach (CodeComponent block in componentMap.gameObject.GetComponentsInChildren<CodeComponent>(true))
 		{
 			if (!before.Contains(block))
@@ -389,6 +381,20 @@ public partial class TitleScene
 			}
 		}
 		return null;
+	}
+
+	/// <summary>The side-menu pullout's copy of a block or widget, opening its tab first if needed.</summary>
+	public Transform PulloutItem(string tab, string type)
+	{
+		Transform pullout = anchor.Find("PulloutMenu");
+		if (pullout == null || pullout.Find("ScrollButton/Container/" + type) == null)
+		{
+			Press(anchor.Find("SideMenu/" + tab).GetComponent<tk2dUIItem>());
+			Settle();
+			FrameLoop.RunFor(0.5f);
+			pullout = anchor.Find("PulloutMenu");
+		}
+		return pullout.Find("ScrollButton/Container/" + type);
 	}
 
 	/// <summary>Where a block must be dropped so that its connector lands on the target connector.</summary>

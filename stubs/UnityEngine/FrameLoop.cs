@@ -121,7 +121,7 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			foreach (GameObject go in GameObject.All.ToArray())
-				if (go.transform.parent == null)
+				if (go && go.transform.parent == null)
 					DestroyNow(go);
 			GameObject.All.Clear();
 			lock (posted)

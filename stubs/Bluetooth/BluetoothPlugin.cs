@@ -3,7 +3,7 @@
 // one brain board is paired: BrainBoard, the other stand-in here. Like the native side it answers
 // later, on the main thread, by SendMessage to the GameObject it was started with.
 using System;
-using System.Threading.Tasks;
+using System.Diagnostics;
 using UnityEngine;
 
 public static class BluetoothPlugin
@@ -14,6 +14,9 @@ public static class BluetoothPlugin
 
 	// Test-settable: whether the board is among the paired devices (back to true on FrameLoop.Reset).
 	public static bool BoardPaired = true;
+	// Test-settable: whether the paired board is switched on (back to true on FrameLoop.Reset). Connecting
+	// to a board that is off fails after a while, and a link to it carries nothing either way.
+	public static bool BoardOn = true;
 
 	// The board at the other end of the link; tests set and read it directly.
 	public static readonly BrainBoard Board = new BrainBoard(FromBoard);
@@ -33,6 +36,7 @@ public static class BluetoothPlugin
 		Board.LinkDown();
 		Board.Defaults();
 		BoardPaired = true;
+		BoardOn = true;
 		receiver = null;
 		linkAddress = null;
 		linkUp = false;
@@ -69,14 +73,27 @@ public static class BluetoothPlugin
 		linkAddress = address;
 		int id = ++linkId;
 		Answer("BluetoothStatus", "I:Connecting To Device " + address);
-		Task.Delay(ConnectMilliseconds).ContinueWith(t => FrameLoop.Post(() =>
+		Stopwatch clock = Stopwatch.StartNew();
+		Action opened = null;
+		opened = () =>
 		{
 			if (id != linkId)
 				return;
-			linkUp = true;
-			Board.LinkUp(); // opening the serial link pulses the board's reset line
-			Send("DeviceConnected", BoardName + "\t" + address);
-		}));
+			if (clock.ElapsedMilliseconds < ConnectMilliseconds)
+				FrameLoop.Post(opened); // the link opens between frames on the main thread, as the native side answers
+			else if (!BoardOn)
+			{
+				linkAddress = null;
+				Send("BluetoothStatus", "E:Unable To Connect " + address);
+			}
+			else
+			{
+				linkUp = true;
+				Board.LinkUp(); // opening the serial link pulses the board's reset line
+				Send("DeviceConnected", BoardName + "\t" + address);
+			}
+		};
+		FrameLoop.Post(opened);
 	}
 
 	public static void DisconnectFromDevice(string address)
@@ -92,7 +109,7 @@ public static class BluetoothPlugin
 
 	public static void SendData(string address, byte[] data)
 	{
-		if (linkUp && address == linkAddress)
+		if (linkUp && address == linkAddress && BoardOn)
 			Board.Receive(data);
 	}
 
@@ -107,7 +124,7 @@ public static class BluetoothPlugin
 		string text = Convert.ToBase64String(data);
 		FrameLoop.Post(() =>
 		{
-			if (linkUp)
+			if (linkUp && BoardOn)
 				Send("DataReceived", text);
 		});
 	}

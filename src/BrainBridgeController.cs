@@ -429,6 +429,7 @@ public class BrainBridgeController : MonoBehaviour, Stk500Helpers.Logger, Stk500
 		this.inputStream.Flush();
 		this.log("ConnectAndLoad:("+Time.time+") connectAndDetectOnly = "+this.connectAndDetectOnly);
 		this.stk500 = new STK500v1(this.outputStream, this.inputStream, this, this, this.connectAndDetectOnly);
+		this.lastState = Stk500Helpers.ProtocolState.IDLE;
 		this.stk500.maxConnectionAttempts = this.maximumBootloaderResetAttempts;
 		this.isUploading = true;
 		// Switches to the upload packet rate; the rate goes back to bleControlPacketFrequency once

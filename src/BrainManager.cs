@@ -346,6 +346,7 @@ public class BrainManager : MonoBehaviour
 				private void UpdateVirtualSensorValues()
 				{
 								timeSinceVirtualSampleReport += Time.deltaTime;
+								timeSinceGPSReport += Time.deltaTime;
 								if ( timeSinceVirtualSampleReport > sensorSampleTime )
 								{
 												timeSinceVirtualSampleReport = 0;
@@ -545,7 +546,6 @@ public class BrainManager : MonoBehaviour
 												}
 												
 												// create GPS data packets
-												timeSinceGPSReport += Time.deltaTime;
 												if (timeSinceGPSReport > gpsReportRate)
 												{
 																timeSinceGPSReport = 0;
@@ -815,6 +815,7 @@ public class BrainManager : MonoBehaviour
 								{
 												byte[] outPacket = (byte[])packetQueue.Dequeue();
 												outputStream.Write ( outPacket, 0, outPacket.Length );
+												lastSentTime = currentTime;
 								}
 				}
 				
@@ -958,6 +959,7 @@ public class BrainManager : MonoBehaviour
 																break;
 												case Stk500Helpers.ProtocolState.ERROR_CONNECT:
                                 tempFriendlyState = FRIENDLY_STATE_NOT_FOUND;
+                                isUploading = false;
                                 if ( brainBridgeController.enableDebugLog )
 																{
 																				Debug.Log( "The Brain did not respond to the reset pulse, no SYNC bytes where returned" );
@@ -965,6 +967,7 @@ public class BrainManager : MonoBehaviour
 																break;
 												case Stk500Helpers.ProtocolState.ERROR_PARSE_HEX:
                                 tempFriendlyState = FRIENDLY_STATE_NOT_FOUND;
+                                isUploading = false;
                                 if ( brainBridgeController.enableDebugLog )
 																{
 																				Debug.Log( "There is a problem with the HEX file string" );
@@ -972,6 +975,7 @@ public class BrainManager : MonoBehaviour
 																break;
 												case Stk500Helpers.ProtocolState.ERROR_READ:
                                 tempFriendlyState = FRIENDLY_STATE_NOT_FOUND;
+                                isUploading = false;
                                 if ( brainBridgeController.enableDebugLog )
 																{
 																				Debug.Log( "There was a problem reading the serial stream from the Brain" );
@@ -979,6 +983,7 @@ public class BrainManager : MonoBehaviour
 																break;
 												case Stk500Helpers.ProtocolState.ERROR_WRITE:
                                 tempFriendlyState = FRIENDLY_STATE_NOT_FOUND;
+                                isUploading = false;
                                 if ( brainBridgeController.enableDebugLog )
 																{
 																				Debug.Log( "There was a problem writing the serial stream to the Brain" );

@@ -347,6 +347,7 @@ public class BrainManager : MonoBehaviour
 				private void UpdateVirtualSensorValues()
 				{
 								timeSinceVirtualSampleReport += Time.deltaTime;
+								timeSinceGPSReport += Time.deltaTime;
 								if ( timeSinceVirtualSampleReport > sensorSampleTime )
 								{
 												timeSinceVirtualSampleReport = 0;
@@ -546,7 +547,6 @@ public class BrainManager : MonoBehaviour
 												}
 												
 												// create GPS data packets
-												timeSinceGPSReport += Time.deltaTime;
 												if (timeSinceGPSReport > gpsReportRate)
 												{
 																timeSinceGPSReport = 0;
@@ -816,6 +816,7 @@ public class BrainManager : MonoBehaviour
 								{
 												byte[] outPacket = (byte[])packetQueue.Dequeue();
 												outputStream.Write ( outPacket, 0, outPacket.Length );
+												lastSentTime = currentTime;
 								}
 				}
 				
@@ -959,6 +960,7 @@ public class BrainManager : MonoBehaviour
 																break;
 												case Stk500Helpers.ProtocolState.ERROR_CONNECT:
                                 tempFriendlyState = FRIENDLY_STATE_NOT_FOUND;
+                                isUploading = false;
                                 if ( brainBridgeController.enableDebugLog )
 																{
 																				Debug.Log( "The Brain did not respond to the reset pulse, no SYNC bytes where returned" );
@@ -966,6 +968,7 @@ public class BrainManager : MonoBehaviour
 																break;
 												case Stk500Helpers.ProtocolState.ERROR_PARSE_HEX:
                                 tempFriendlyState = FRIENDLY_STATE_NOT_FOUND;
+                                isUploading = false;
                                 if ( brainBridgeController.enableDebugLog )
 																{
 																				Debug.Log( "There is a problem with the HEX file string" );
@@ -973,6 +976,7 @@ public class BrainManager : MonoBehaviour
 																break;
 												case Stk500Helpers.ProtocolState.ERROR_READ:
                                 tempFriendlyState = FRIENDLY_STATE_NOT_FOUND;
+                                isUploading = false;
                                 if ( brainBridgeController.enableDebugLog )
 																{
 																				Debug.Log( "There was a problem reading the serial stream from the Brain" );
@@ -980,6 +984,7 @@ public class BrainManager : MonoBehaviour
 																break;
 												case Stk500Helpers.ProtocolState.ERROR_WRITE:
                                 tempFriendlyState = FRIENDLY_STATE_NOT_FOUND;
+                                isUploading = false;
                                 if ( brainBridgeController.enableDebugLog )
 																{
 																				Debug.Log( "There was a problem writing the serial stream to the Brain" );

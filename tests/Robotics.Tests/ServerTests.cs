@@ -9,21 +9,6 @@ using Xunit;
 /// </summary>
 public class ServerTests : SceneTest
 {
-	/// <summary>
-	/// What the Title scene holds for the brain: BrainManager and its brainControllerPrefab, a
-	/// BrainBridgeController kept under an inactive holder. (BrainScene may take this over.)
-	/// </summary>
-	static BrainManager BuildBrain()
-	{
-		GameObject holder = new GameObject("Prefabs");
-		holder.SetActive(false);
-		GameObject prefab = new GameObject("BrainBridgeController");
-		prefab.transform.parent = holder.transform;
-		BrainManager brain = new GameObject("BrainManager").AddComponent<BrainManager>();
-		brain.brainControllerPrefab = prefab.AddComponent<BrainBridgeController>();
-		return brain;
-	}
-
 	public override void Dispose()
 	{
 		BrainManager.compileServerURL = null;
@@ -36,7 +21,7 @@ public class ServerTests : SceneTest
 		using (CompileServer server = new CompileServer())
 		{
 			BrainManager.compileServerURL = server.url;
-			BrainManager brain = BuildBrain();
+			BrainManager brain = BrainScene.Build();
 			List<string> events = new List<string>();
 			brain.OnMessage = m => events.Add(m);
 			brain.OnCompileSuccess = () => events.Add("success");
@@ -51,7 +36,7 @@ public class ServerTests : SceneTest
 	[Fact]
 	public void CompileFailsWithTheServersTextOrWithNoServer()
 	{
-		BrainManager brain = BuildBrain();
+		BrainManager brain = BrainScene.Build();
 		string failed = null;
 		brain.OnCompileFail = s => failed = s;
 		using (CompileServer server = new CompileServer())
@@ -73,11 +58,11 @@ public class ServerTests : SceneTest
 	{
 		using (CompileServer server = new CompileServer())
 		{
-			BrainManager brain = BuildBrain();
-			brain.brainControllerPrefab.debugLogServerUrl = server.url;
-			brain.brainControllerPrefab.heartbeatDetectionInterval = 1f;
+			BrainManager brain = BrainScene.Build();
+			BrainScene.Controller.debugLogServerUrl = server.url;
+			BrainScene.Controller.heartbeatDetectionInterval = 1f;
 			brain.ReconnectBrain(false, true);
-			Assert.True(RunUntil(() => brain.GetBridgeState() == Stk500Helpers.ProtocolState.LINKED, 10));
+			Assert.True(BrainScene.WaitFor(brain, Stk500Helpers.ProtocolState.LINKED, 10));
 			BluetoothPlugin.Board.Silent = true; // the board stops talking: a missed heartbeat
 			Assert.True(RunUntil(() => server.Output.Contains("log: data="), 10));
 			string output = server.Output;

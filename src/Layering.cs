@@ -17,10 +17,12 @@ public class Layering {
 	}
 
 	/// <summary>
-	/// Meant to draw obj and its children on sorting layer sortingLayer, above lower layers. The
-	/// renderers here have no sorting layer setting, so nothing is changed: the settings popups
-	/// that ask for layer 1 are already drawn in front through their z (OffsetSettingsHolder).
+	/// Puts every renderer of obj and its children on sorting layer sortingLayer, so they draw
+	/// above lower layers; with includeInactive false, inactive children keep theirs.
 	/// </summary>
 	public static void SetSortingLayerRecursive(GameObject obj, int sortingLayer, bool includeInactive) {
+		foreach (Renderer r in obj.GetComponentsInChildren<Renderer>(includeInactive)) {
+			r.sortingLayerID = sortingLayer;
+		}
 	}
 }

@@ -26,6 +26,7 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		public bool enabled = true;
+		public int sortingLayerID;
 
 		public Bounds bounds
 		{

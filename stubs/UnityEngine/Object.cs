@@ -145,23 +145,18 @@ namespace UnityEngine
 			return copy;
 		}
 
-		static void CopyFields(object from, object to, Dictionary<Object, Object> map)
+		static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
 		{
-			for (Type t = from.GetType(); t != null && t != typeof(Component) && t != typeof(object); t = t.BaseType)
+			foreach (FieldInfo f in from.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
 			{
-				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-				{
-					if (!f.IsPublic || f.IsInitOnly || f.IsNotSerialized)
-						continue;
-					object value;
-					if (CopyValue(f.GetValue(from), f.FieldType, map, out value))
-						f.SetValue(to, value);
-				}
+				object value;
+				if (!f.IsInitOnly && CopyValue(f.GetValue(from), f.FieldType, map, out value))
+					f.SetValue(to, value);
 			}
 		}
 
 		// What Unity serializes: primitives, strings, enums, structs, engine objects (remapped),
-		// arrays and lists of those, and [Serializable] classes.
+		// and arrays and lists of those.
 		static bool CopyValue(object value, Type type, Dictionary<Object, Object> map, out object copy)
 		{
 			copy = value;
@@ -206,15 +201,7 @@ namespace UnityEngine
 				copy = list;
 				return true;
 			}
-			if (type.IsValueType)
-				return true;
-			if (type.IsSerializable && value != null && (type.Namespace == null || !type.Namespace.StartsWith("System")))
-			{
-				copy = Activator.CreateInstance(type, true);
-				CopyFields(value, copy, map);
-				return true;
-			}
-			return false;
+			return type.IsValueType;
 		}
 	}
 }

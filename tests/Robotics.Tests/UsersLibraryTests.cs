@@ -249,7 +249,7 @@ public class UsersLibraryTests : SceneTest
 	}
 
 	[Fact]
-	public void ADialogShowsItsMessageAndButtonsAndAnswersOnceWithTheButtonName()
+	public void ADialogShowsItsButtonsAnswersOnceWithTheButtonNameAndTheNextWaitsForIt()
 	{
 		s = new TitleScene();
 		s.Settle();
@@ -259,7 +259,8 @@ public class UsersLibraryTests : SceneTest
 		try
 		{
 			ULSUIManager.ShowDialog("Keep it?", new string[] { "Not now-No", "Keep-it-Yes" });
-			Assert.True(s.dialogs.dialog.gameObject.activeSelf);
+			ULSUIManager.ShowDialog("Second", new string[] { "OK-OK" });
+			Assert.True(s.dialogs.dialog.gameObject.activeSelf && ULSInput.CaptureInputs);
 			Assert.Equal("Keep it?", s.dialogs.messageText.text);
 			Transform buttons = s.dialogs.dialog.Find("Buttons");
 			List<string> shown = new List<string>();
@@ -268,41 +269,18 @@ public class UsersLibraryTests : SceneTest
 				shown.Add(button.name + ":" + button.GetComponentInChildren<tk2dTextMesh>().text);
 			}
 			Assert.Equal(new List<string> { "No:Not now", "Yes:Keep-it" }, shown);
-			s.Answer("Yes");
-			Assert.Equal(new List<string> { "Yes" }, answers);
-			Assert.False(s.dialogs.dialog.gameObject.activeSelf);
-			Assert.Equal(0, buttons.childCount);
-		}
-		finally
-		{
-			ULSUIManager.OnDialogButtonCallback -= answer;
-		}
-		Assert.Empty(FrameLoop.Errors);
-	}
-
-	[Fact]
-	public void ADialogAskedForWhileOneShowsWaitsAndAClickOffTheButtonsDoesNothing()
-	{
-		s = new TitleScene();
-		s.Settle();
-		List<string> answers = new List<string>();
-		ULSUIManager.DialogButtonCallback answer = answers.Add;
-		ULSUIManager.OnDialogButtonCallback += answer;
-		try
-		{
-			ULSUIManager.ShowDialog("First", new string[] { "OK-OK" });
-			ULSUIManager.ShowDialog("Second", new string[] { "No-No", "Yes-Yes" });
+			FrameLoop.RunFor(0.5f);
 			TitleScene.Mouse(new Vector2(0, 400), true);
 			TitleScene.Mouse(new Vector2(0, 400), false);
-			Assert.Equal("First", s.dialogs.messageText.text);
 			Assert.Empty(answers);
-			Assert.True(ULSInput.CaptureInputs);
-			s.Answer("OK");
+			s.Answer("Yes");
+			Assert.Equal(new List<string> { "Yes" }, answers);
 			Assert.Equal("Second", s.dialogs.messageText.text);
-			Assert.Null(s.dialogs.dialog.Find("Buttons/OK"));
-			s.Answer("No");
-			Assert.Equal(new List<string> { "OK", "No" }, answers);
+			Assert.Null(buttons.Find("Yes"));
+			s.Answer("OK");
+			Assert.Equal(new List<string> { "Yes", "OK" }, answers);
 			Assert.False(s.dialogs.dialog.gameObject.activeSelf || ULSInput.CaptureInputs);
+			Assert.Equal(0, buttons.childCount);
 		}
 		finally
 		{

@@ -54,6 +54,26 @@ public class UserControlSlide : UserControlComponent
 		base.SetupForMap(map);
 	}
 	
+	public override void LoadSettings()
+	{
+		base.LoadSettings();
+		
+		// The knob sits at the loaded value's share of the travel, so Update reads it back.
+		float share = controlData[0].value / 1023f;
+		
+		if (vertical)
+		{
+			knob.transform.localPosition = new Vector3(knob.transform.localPosition.x, share * extents, knob.transform.localPosition.z);
+		}
+		
+		else if (horizontal)
+		{
+			knob.transform.localPosition = new Vector3(share * extents, knob.transform.localPosition.y, knob.transform.localPosition.z);
+		}
+		
+		fill.ClipRect = new Rect(0.0f, 0.0f, share, 1.0f);
+	}
+	
 	protected override void UpdateValue()
 	{
 		controlData[0].name = nameTextEntry.textValue;

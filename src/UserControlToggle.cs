@@ -31,6 +31,15 @@ public class UserControlToggle : UserControlComponent
 		base.SetupForMap(map);
 	}
 	
+	public override void LoadSettings()
+	{
+		base.LoadSettings();
+		
+		toggled = controlData[0].value > 0;
+		On.SetActive(toggled);
+		Off.SetActive(!toggled);
+	}
+	
 	protected override void UpdateValue()
 	{
 		controlData[0].name = nameTextEntry.textValue;

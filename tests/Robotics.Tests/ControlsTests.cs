@@ -242,6 +242,10 @@ public class ControlsTests : SceneTest
 		}
 		s.title.DeselectComponent();
 		RunUntil(() => !Holoville.HOTween.HOTween.IsTweening(s.controlMap.transform), 2f);
+		Run();
+		TitleScene.Press(Item(widgets[1], "."));
+		Drag(Item(widgets[2], "Knob"), new Vector2(90, 0));
+		Assert.Equal("W1#2=1023 W2#3=256", Channels(new ControlData[] { widgets[1].GetData()[0], widgets[2].GetData()[0] }));
 		string layout = s.controlMap.GetSaveData().ToString();
 		Tab("Save");
 		TitleScene.Press(s.saveView.saveSaveButton);
@@ -251,6 +255,14 @@ public class ControlsTests : SceneTest
 		s.Open(s.Project("Other", "{'type':'CodeMain'}"));
 		s.Open(new DirectoryInfo(Path.GetDirectoryName(saved)));
 		Assert.Equal(layout, s.controlMap.GetSaveData().ToString());
+
+		// The loaded toggle shows On and a tap turns it off; the slider keeps sending its value.
+		Assert.True(Widgets[1].transform.Find("On").gameObject.activeSelf);
+		Tab("Controls");
+		Run();
+		TitleScene.Press(Item(Widgets[1], "."));
+		Assert.Equal("W1#2=0 W2#3=256", Channels(new ControlData[] { Widgets[1].GetData()[0], Widgets[2].GetData()[0] }));
+		TitleScene.Press(Item(Widgets[1], "."));
 		foreach (string setting in new string[] { "W12", "Right", "PressAndHold", "\"value\":\"7\"" })
 		{
 			Assert.Contains(setting, layout);

@@ -119,7 +119,7 @@ public class BrainManager : MonoBehaviour
 								{
 												if (_instance == null)
 												{
-																_instance = new BrainManager();
+																_instance = FindObjectOfType<BrainManager>();
 												}
 												return _instance;
 								}
@@ -376,14 +376,20 @@ public class BrainManager : MonoBehaviour
 												_microphoneLevel = (int)Mathf.Clamp( microphoneStoredLevel * MaxSensorValue, 0, MaxSensorValue );
 												microphoneStoredLevel = 0.0f;
 
-												// process magnetic heading (0 is true north)
-												numReadings = compassStoredHeadings.Count;
-												averageHeading = 0.0f;
+												// process magnetic heading (0 is true north); the headings are averaged as
+												// directions, so readings either side of north average to north
+												double headingX = 0.0;
+												double headingY = 0.0;
 												foreach( float heading in compassStoredHeadings )
 												{
-																averageHeading += heading;
+																headingX += Math.Cos( heading * Math.PI / 180 );
+																headingY += Math.Sin( heading * Math.PI / 180 );
 												}
-												averageHeading = averageHeading / numReadings;
+												averageHeading = (float)( Math.Atan2( headingY, headingX ) * 180 / Math.PI );
+												if ( averageHeading < 0 )
+												{
+																averageHeading += 360;
+												}
 												_compassAverageHeading = (int)Mathf.Clamp( averageHeading, 0, 360 );
 
 												compassStoredHeadings = new List<float>();
@@ -424,8 +430,6 @@ public class BrainManager : MonoBehaviour
 								{
 												QueueStopPacket();
 												programIsRunning = false;
-            if(OnRunningChange != null)
-              OnRunningChange();
 								}
 				}
 				

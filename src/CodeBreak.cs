@@ -1,5 +1,5 @@
 /// <summary>
-/// Block that breaks out of a loop and then calls communicate; that call comes after the break.
+/// Block that calls communicate and then breaks out of a loop.
 /// </summary>
 public class CodeBreak : CodeComponent
 {
@@ -8,8 +8,8 @@ public class CodeBreak : CodeComponent
 
 	protected override string GenerateComponentCode()
 	{
-		string code = CodeGenerator.Line("break;");
-		code += CodeGenerator.Line("brain.communicate();");
+		string code = CodeGenerator.Line("brain.communicate();");
+		code += CodeGenerator.Line("break;");
 		return code;
 	}
 }

@@ -14,9 +14,11 @@ public class CodeSetBoolean : CodeWithVariable {
 	/// </summary>
 	protected override string GenerateComponentCode () {
 		string code = CodeGenerator.userContentPrefix + CodeGenerator.userVariable + this.dropdown.selectedData.label + " = ";
-			// With no logic block attached the assignment is left without a right-hand side.
+			// With no logic block attached the variable is set to TRUE, as an empty condition is.
 			if (this.logicConnection != null && this.logicConnection.attachedConnection != null) {
 				code += this.logicConnection.attachedConnection.parentComponent.GenerateCode ();
+			} else {
+				code += "TRUE";
 			}
 		code += ";";
 		return CodeGenerator.Line (code);

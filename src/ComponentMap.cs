@@ -103,6 +103,8 @@ public class ComponentMap : MonoBehaviour {
 	/// and Update finishes it once every counted block exists.
 	/// </summary>
 	public void Load(JSONNode mapNode) {
+		// A load still running would go on adding the previous map's blocks.
+		StopAllCoroutines();
 		Reset();
 		loadedMapNode = mapNode;
 
@@ -186,11 +188,16 @@ public class ComponentMap : MonoBehaviour {
 	
 	/// <summary>
 	/// Builds one block and then its attachments, each a frame later, so a parent is positioned and
-	/// attached before its children connect to it. Throws KeyNotFoundException when the saved type
-	/// has no prefab.
+	/// attached before its children connect to it. A saved type with no prefab is skipped with
+	/// the blocks attached to it.
 	/// </summary>
 	private IEnumerator LoadComponentFromNode(JSONNode componentNode, Connection connectTo) {
 		string componentType = (string)componentNode["type"];
+
+		if (!codeComponentPrefabsByName.ContainsKey(componentType)) {
+			totalComponents -= CountComponentChildren(componentNode);
+			yield break;
+		}
 
 		CodeComponent codeComponent = (CodeComponent)GameObject.Instantiate(codeComponentPrefabsByName[componentType]);
 		codeComponent.name = componentType;
@@ -316,17 +323,17 @@ public class ComponentMap : MonoBehaviour {
 		}
 
 		if (isLoading) {
-			// totalComponents is zero when the loaded array is empty, so this gives NaN and the
-			// load never completes.
+			// totalComponents is zero when the loaded array is empty; this gives NaN, so the
+			// totalComponents == 0 test below ends loading for an empty map.
 			percentLoaded = (float)componentList.Count / (float)totalComponents;
 			
 			if (OnLoadingProgress != null) {
 				OnLoadingProgress(this);
 			}
 
-			// Exact equality holds only when the count reaches the total; a type that fails to
-			// load leaves it below 1 forever.
-			if (percentLoaded == 1f) {
+			// Exact equality holds only when the count reaches the total; a saved type with no
+			// prefab is taken off the total with its attached blocks, so it cannot hold this below 1.
+			if (percentLoaded == 1f || totalComponents == 0) {
 				// Scale is applied last so placing blocks during the load works at unit scale.
 				transform.localScale = Vector3.one * loadedMapNode["scale"].AsFloat;
 
@@ -603,10 +610,9 @@ public class ComponentMap : MonoBehaviour {
 	}
 
 	public OptionData[] GetProcedureOptions() {
-		// Sized one short of the list because the main procedure is counted there but skipped
-		// below, as it is not a CodeWithTextEntry; with no main block the last write goes out of
-		// range.
-		OptionData[] items = new OptionData[procedureComponents.Count - 1];
+		// Sized for the whole list and cut to the procedures written below, as the main procedure
+		// is counted there but skipped, not being a CodeWithTextEntry.
+		OptionData[] items = new OptionData[procedureComponents.Count];
 
 		int index = 0;
 
@@ -620,6 +626,7 @@ public class ComponentMap : MonoBehaviour {
 			}
 		}
 
+		System.Array.Resize(ref items, index);
 		return items;
 	}
 

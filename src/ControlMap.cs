@@ -104,6 +104,8 @@ public class ControlMap : MonoBehaviour  {
 
 	public void Load(JSONNode mapNode)
 	{
+		// A load still running would go on adding the previous map's widgets.
+		StopAllCoroutines();
 		Reset();
 
 		loadedMapNode = mapNode;
@@ -197,7 +199,13 @@ public class ControlMap : MonoBehaviour  {
 		
 		Debug.Log("try: " + type);
 		
-		// Throws KeyNotFoundException when the saved type has no prefab of that name.
+		// A saved type with no prefab of that name is skipped and taken off the total.
+		if(!controlComponentPrefabsByName.ContainsKey(type))
+		{
+			totalComponents--;
+			return;
+		}
+
 		ControlComponent controlComponent = Instantiate(controlComponentPrefabsByName[type]) as ControlComponent;
 		
 		controlComponent.name = type;

@@ -34,9 +34,11 @@ public class CortexUIManager : MonoBehaviour {
 		devCompilerButton.OnChangeCallback += HandleDevCompilerChange;
 		
 		// Subscribes to every tk2dUIItem in the scene and dispatches on object name below;
-		// OnDisable removes these with a fresh scan, so items created in between stay subscribed.
+		// OnDisable removes these with a fresh scan, so items created in between stay subscribed,
+		// and an item missed by that scan is let go here before it is subscribed again.
 		tk2dUIItem[] items = FindObjectsOfType<tk2dUIItem>();
 		foreach (tk2dUIItem currItem in items) {
+			currItem.OnClickUIItem -= HandleOnClickUIItem;
 			currItem.OnClickUIItem += HandleOnClickUIItem;
 		}
 	}

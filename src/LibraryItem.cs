@@ -111,6 +111,7 @@ public class LibraryItem : tk2dUIItem
 
 			Debug.Log("load3");
 			www.LoadImageIntoTexture(texture);
+			www.Dispose();
 
 			var go = new GameObject("Image");
 			go.layer = gameObject.layer;

@@ -42,6 +42,8 @@ public class OptionButton : tk2dUIItem {
 		_data = optionData;
 		_colorSet = colorSet;
 
+		// Finds the dot, or its fallback, before it is coloured.
+		AdjustAppearance();
 		dot.GetComponent<tk2dBaseSprite>().color = Colors.GetColor(_colorSet, ColorShade.Medium);
 		
 		label.text = _data.label;

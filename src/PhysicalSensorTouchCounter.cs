@@ -28,8 +28,16 @@ public class PhysicalSensorTouchCounter : PhysicalSensorComponent
 		
 		base.SetupForMap(map);
 		
-		// The count starts again from zero whenever the running state changes.
+		// The count starts again from zero whenever the running state changes; a repeated setup
+		// subscribes once, and OnDestroy lets go.
+		BrainManager.Instance.OnRunningChange -= HandleRunningChange;
 		BrainManager.Instance.OnRunningChange += HandleRunningChange;
+	}
+	
+	void OnDestroy(){
+		if(BrainManager.Instance != null){
+			BrainManager.Instance.OnRunningChange -= HandleRunningChange;
+		}
 	}
 	
 	protected override void CustomizeSettings(){

@@ -37,7 +37,7 @@ public class RemoteLogger : MonoBehaviour {
 	public bool isUploading = false;
 	
 	public RemoteLogger() {
-		this.epochStart = new DateTime(1970, 1, 1, 8, 0, 0, DateTimeKind.Utc);
+		this.epochStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 		this.session = System.Guid.NewGuid().ToString();
 		this.needsRemoved = false;
 	}

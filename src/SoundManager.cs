@@ -185,6 +185,7 @@ public class SoundManager : MonoBehaviour {
       if(!isPlayingSound(name)){
         audioSource.loop = loop;
         audioSource.PlayDelayed(delay);
+        timePlaying[name] = Time.time + delay;
       }
     }
     return audioSource;
@@ -311,10 +312,10 @@ public class SoundManager : MonoBehaviour {
 
   /// <summary>
   /// Takes one clip from the gameIDLoad folder and files it under gameID, so it plays and is keyed
-  /// as gameID. Does nothing unless gameID is already loaded.
+  /// as gameID. Does nothing unless gameID is already loaded, or when the clip already is.
   /// </summary>
   public static void LoadVoiceOverSpecific(string gameID, string gameIDLoad, string specificName) {
-    if(voiceover.transform.Find(gameID)){
+    if(voiceover.transform.Find(gameID) && !voiceover.transform.Find(gameID + "/" + specificName)){
       GameObject parent = voiceover.transform.Find(gameID).gameObject;
 
       Object o = Resources.Load("Sounds/VoiceOver/" + gameIDLoad + "/" + specificName);
@@ -346,15 +347,15 @@ public class SoundManager : MonoBehaviour {
   }
 
   /// <summary>
-  /// A standalone call clears isVoiceoverPlaying. With dontOverride it then skips only when the
-  /// same line is still playing.
+  /// A standalone call clears isVoiceoverPlaying, and a chain's own lines pass it. With dontOverride
+  /// it then skips only when the same line is still playing.
   /// </summary>
   public static AudioSource PlayVoiceOver(string name, string gameID, float delay = 0.0f, bool dontOverride = false, bool isChain = false){
     if(!isChain){
       isVoiceoverPlaying = false;
     }
     if(dontOverride){
-      if(!isVoiceoverPlaying) {
+      if(!isVoiceoverPlaying || isChain) {
         if(currentVoiceOver == null){
           StopVoiceOver(true);
           currentVoiceOver = PlaySound("VoiceOver/" + gameID + "/" + name, true, false, delay);
@@ -371,14 +372,14 @@ public class SoundManager : MonoBehaviour {
   }
 
   /// <summary>
-  /// true keeps the queued chain and marks it as playing. false, the default, discards the chain.
+  /// true keeps the queued chain, playing or not yet started. false, the default, discards the chain.
   /// </summary>
   public static void StopVoiceOver(bool stopChain = false){
     if(currentVoiceOver != null){
       currentVoiceOver.Stop();
     }
     currentVoiceOver = null;
-    isPlayingChain = stopChain;
+    isPlayingChain = stopChain && isPlayingChain;
     if(!isPlayingChain){
       voiceoverChain = null;
     }

@@ -183,6 +183,21 @@ public class StatusTray : MonoBehaviour {
         connectedIcon.GetComponent<tk2dUIItem>().OnClick -= HandleConnectButton;
     }
 
+    /// <summary>
+    /// The handlers Start gave BrainManager go with the tray, as the manager may outlive it.
+    /// </summary>
+    void OnDestroy ()
+    {
+        if (BrainManager.Instance != null)
+        {
+            BrainManager.Instance.OnMessage -= HandleBrainMessage;
+            BrainManager.Instance.OnCompileSuccess -= HandleCompileSuccess;
+            BrainManager.Instance.OnCompileFail -= HandleCompileFail;
+            BrainManager.Instance.OnUploadProgress -= HandleUploadProgress;
+            BrainManager.Instance.OnUploadComplete -= HandleUploadComplete;
+        }
+    }
+
 	
 	void SetupStatusSection()
 	{

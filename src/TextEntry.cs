@@ -152,8 +152,8 @@ public class TextEntry : MonoBehaviour
             case CharacterSet.Percent:
                 strippedString = Regex.Replace(strippedString, "[^0-9 ]", string.Empty);
                 // Empty input gives 0, so an empty field shows "0%"; values above 100 are clamped,
-                // e.g. "250" becomes "100%".
-                int percent = (strippedString.Length > 0 ? int.Parse(strippedString) : 0);
+                // e.g. "250" becomes "100%", and so is a run of digits too long for an int.
+                int percent = (strippedString.Length > 0 ? (int)Mathf.Clamp(float.Parse(strippedString), 0, 100) : 0);
                 percent = Mathf.Clamp(percent, 0, 100);
                 strippedString = percent + "%";
                 break;

@@ -1571,10 +1571,12 @@ public class TitleUIManager : MonoBehaviour
                     System.Array.Sort(hits, new RaycastSorter());
                     bool hitMatched = false;
                     
-                    RaycastHit firstHit = hits[0];
-                    target = firstHit.transform.gameObject;
-                    if (target.name.IndexOf("WindowPanButton") != -1) {
-                        hitMatched = true;
+                    if (hits.Length > 0) {
+                        RaycastHit firstHit = hits[0];
+                        target = firstHit.transform.gameObject;
+                        if (target.name.IndexOf("WindowPanButton") != -1) {
+                            hitMatched = true;
+                        }
                     }
                     
                     if (hitMatched) {

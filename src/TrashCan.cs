@@ -96,6 +96,9 @@ public class TrashCan : MonoBehaviour {
 	}
 	
 	private void ShowDialog() {
+		// A hide still running is stopped, so its completion cannot close the dialog shown now.
+		HOTween.Kill(dialog);
+		hidingDialog = false;
 		dialog.gameObject.SetActive(true);
 		dialog.localScale = Vector3.zero;
 		HOTween.To(dialog, 0.25f, new TweenParms().AutoKill(true).Ease(EaseType.EaseOutBack).Prop("localScale", Vector3.one));

@@ -125,9 +125,12 @@ public class UserControlSlide : UserControlComponent
 				controlData[0].value = int.Parse(amount.text);
 			}
 			
-			// Unlike the other controls this runs in either mode while enabled; edit mode only
-			// stops the drag through the colliders.
-			UpdateReading();
+			// The knob only follows the pointer in interactive mode; in edit mode the label still
+			// refreshes.
+			if (_mode == ControlsMode.Interactive)
+			{
+				UpdateReading();
+			}
 		}
 	}
 	
@@ -193,11 +196,13 @@ public class UserControlSlide : UserControlComponent
 	public void InteractiveMode()
 	{
 		collider.enabled = false;
+		knob.collider.enabled = true;
 	}
 	
 	public void EditMode()
 	{
 		collider.enabled = true;
+		knob.collider.enabled = false;
 	}
 	
 	protected override void AdjustForMode()

@@ -609,6 +609,8 @@ public class UsersBrowser : MonoBehaviour
     private void HandleUp(tk2dUIItem clickedItem)
     {
 		potentialDragItem = null;
+		// Cleared even while a page animates, so the content stops following the pointer.
+		isDown = false;
 		
 		if(draggingItem != null)
 		{

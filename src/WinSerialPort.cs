@@ -141,7 +141,7 @@ public class WinSerialPort : ISerialPort {
 	}
 	
 	public void DiscardOutBuffer() {
-		WinSerialDiscardInBuffer();
+		WinSerialDiscardOutBuffer();
 	}
 	
 	public void DiscardInBuffer() {

@@ -110,6 +110,11 @@ namespace UnityEngine
 			FrameLoop.StopCoroutines(this, methodName);
 		}
 
+		public void StopAllCoroutines()
+		{
+			FrameLoop.StopCoroutines(this, null);
+		}
+
 		public static void print(object message)
 		{
 			Debug.Log(message);

@@ -70,5 +70,10 @@ namespace UnityEngine
 			if (done && errorText == null)
 				texture.LoadPNG(bytes);
 		}
+
+		public void Dispose()
+		{
+			bytes = new byte[0];
+		}
 	}
 }

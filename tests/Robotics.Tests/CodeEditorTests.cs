@@ -75,6 +75,23 @@ public class CodeEditorTests : SceneTest
 		SensorType[] types = { SensorType.None, SensorType.Ultrasonic, SensorType.LED, SensorType.None, SensorType.None, SensorType.Analog, SensorType.None, SensorType.None };
 		Assert.Equal(types, CodeGenerator.GetSensorTypes(false));
 		Assert.Equal(types, BrainManager.Instance.cortexSensorTypes);
+
+		// Set blocks with nothing attached still give whole assignments.
+		s.Load(Chain(B("CodeMain"), B("CodeMakeGlobal", Value("a")), B("CodeSetNumber", Value("a")), B("CodeSetBoolean", Value("a")), B("CodeEnd")));
+		Assert.Contains("    Cortex_Var_a = 0;\n    Cortex_Var_a = TRUE;\n", s.title.GenerateCode());
+		Assert.Empty(FrameLoop.Errors);
+	}
+
+	[Fact]
+	public void AProjectWithNoBlocksOrWithATypeThatHasNoPrefabStillOpens()
+	{
+		s.Load("");
+		Assert.False(s.componentMap.isLoading);
+
+		s.Load(B("CodeMain") + "," + Chain(B("CodeGone", ",'x':'400','y':'0'"), B("CodeBeep")), B("Gone") + "," + B("UserControlToggle"));
+		Assert.False(s.componentMap.isLoading || s.controlMap.isLoading);
+		Assert.IsType<CodeMain>(Assert.Single(s.componentMap.gameObject.GetComponentsInChildren<CodeComponent>(true)));
+		Assert.IsType<UserControlToggle>(Assert.Single(s.controlMap.componentList));
 		Assert.Empty(FrameLoop.Errors);
 	}
 
@@ -281,6 +298,13 @@ public class CodeEditorTests : SceneTest
 		s.Settle();
 		Assert.Equal(3, s.componentMap.procedureComponents.Count);
 		Assert.Contains("    Cortex_Proc_P2();\n", s.title.GenerateCode());
+
+		// With no Main on the map, a call still offers the procedures.
+		s.Load(Chain(B("CodeProcedure", Value("P1")), B("CodeCall"), B("CodeEnd")));
+		call = s.Find<CodeCall>();
+		s.Tap(call);
+		Pick(call, "P1");
+		Assert.Contains("    Cortex_Proc_P1();\n", s.title.GenerateCode());
 		Assert.Empty(FrameLoop.Errors);
 	}
 }

@@ -86,16 +86,12 @@ public class ControlsTests : SceneTest
 	}
 
 	/// <summary>Drives every user widget of Drivers as a user would: holds the button, taps the
-	/// toggle, drags the slide (unless told not to), swipes up, drags the pad, the lines knob and
-	/// the stick (held).</summary>
-	void DriveAll(bool slide = true)
+	/// toggle, drags the slide, swipes up, drags the pad, the lines knob and the stick (held).</summary>
+	void DriveAll()
 	{
 		tk2dUIManager.Press(Item(Widgets[0], "."), true);
 		TitleScene.Press(Item(Widgets[1], "."));
-		if (slide)
-		{
-			Drag(Item(Widgets[2], "Knob"), new Vector2(180, 0));
-		}
+		Drag(Item(Widgets[2], "Knob"), new Vector2(180, 0));
 		Drag(Item(Widgets[3], "Area"), new Vector2(0, 100));
 		Drag(Item(Widgets[4], "Knob"), new Vector2(90, -180));
 		Drag(Item(Widgets[6], "Knob"), new Vector2(-90, 180));
@@ -182,6 +178,16 @@ public class ControlsTests : SceneTest
 		Assert.Equal("VIRTUAL_X#1=511 VIRTUAL_Y#2=-204 VIRTUAL#3=90 VIRTUAL_LAT#4=4512345 VIRTUAL_LON#5=-7350000 VIRTUAL#6=511", Channels(data).Substring(0, Channels(data).LastIndexOf(" ")));
 		Assert.InRange(data[6].value, BrainManager.Instance.lightBrightness - 1, BrainManager.Instance.lightBrightness);
 
+		// Headings either side of north average to north, not to south.
+		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		for (int i = 0; clock.ElapsedMilliseconds < 400; i++)
+		{
+			Input.compass.magneticHeading = i % 2 == 0 ? 350 : 10;
+			FrameLoop.RunFrame();
+		}
+		int heading = s.controlMap.GetControlData()[2].value;
+		Assert.True(heading <= 10 || heading >= 350, "heading " + heading);
+
 		// The device has every sensor but brightness, which BrainManager never reports available.
 		foreach (VirtualSensorComponent w in Widgets)
 		{
@@ -213,6 +219,10 @@ public class ControlsTests : SceneTest
 		}
 		Assert.Equal(78, Widgets[5].transform.Find("Fill").GetComponent<tk2dSlicedSprite>().dimensions.y);
 		Assert.Contains("void setup() {\n    brain.init();\n    brain.initSensor(1);\n    brain.initSensor(3);\n    brain.initSensor(4);\n    brain.initSensor(5);\n    brain.initLight(2);\n    brain.initUltrasonic(0);\n}", s.title.GenerateCode());
+
+		// Another project takes the panels away; the counter's handler goes from BrainManager too.
+		s.Open(s.Project("Other", "{'type':'CodeMain'}"));
+		Assert.Null(BrainManager.Instance.OnRunningChange);
 		Assert.Empty(FrameLoop.Errors);
 	}
 
@@ -290,7 +300,8 @@ public class ControlsTests : SceneTest
 	{
 		Start(Drivers.Split(' '));
 		string idle = Channels(s.controlMap.GetControlData());
-		DriveAll(false);
+		Assert.False(Widgets[2].transform.Find("Knob").collider.enabled);
+		DriveAll();
 		tk2dUIManager.Press(Item(Widgets[0], "."), false);
 		tk2dUIManager.Press(Item(Widgets[5], "Stick"), false);
 		FrameLoop.RunFor(0.5f);

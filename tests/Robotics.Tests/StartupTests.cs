@@ -140,7 +140,7 @@ public class StartupTests : SceneTest
 			TitleScene.Add<tk2dUIItem>(ui, button);
 		cortex.devCompilerButton = TitleScene.Add<OptionButton>(ui, "DevCompiler");
 		TitleScene.Box(cortex.devCompilerButton.gameObject, 100, 80);
-		cortex.devCompilerButton.dot = TitleScene.Add<tk2dSprite>(cortex.devCompilerButton.transform, "Dot").gameObject;
+		TitleScene.Add<tk2dSprite>(TitleScene.Go("Accessory", cortex.devCompilerButton.transform).transform, "Icon"); // dot left unassigned
 		cortex.devCompilerButton.label = TitleScene.Add<tk2dTextMesh>(cortex.devCompilerButton.transform, "Label");
 		cortex.hexDefault = new TextAsset();
 		typeof(TextAsset).GetProperty("text").SetValue(cortex.hexDefault, ":10000000766F69642073657475702829207B7D0A7A\n:0E001000766F6964206C6F6F702829207B7DED\n:00000001FF\n");
@@ -196,6 +196,11 @@ public class StartupTests : SceneTest
 		Assert.True(RunUntil(() => Application.loadedLevelName == "Loading", 3));
 		Go("LoadingController").AddComponent<LoadingController>();
 		Assert.True(RunUntil(() => Application.loadedLevelName == "Title", 3));
+
+		// The tray goes with the screen; BrainManager keeps none of its handlers.
+		UnityEngine.Object.Destroy(cortex.statusTray.gameObject);
+		FrameLoop.RunFrame();
+		Assert.True(brain.OnMessage == null && brain.OnCompileSuccess == null && brain.OnCompileFail == null && brain.OnUploadProgress == null && brain.OnUploadComplete == null);
 		Assert.Empty(FrameLoop.Errors);
 	}
 }

@@ -31,6 +31,7 @@ public class Capture : MonoBehaviour
             texture.Apply();
             
             var data = texture.EncodeToPNG();
+            Destroy( texture );
             File.WriteAllBytes( path, data );
 
             path = string.Empty;

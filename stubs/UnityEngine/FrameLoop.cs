@@ -164,6 +164,11 @@ namespace UnityEngine
 			GameObject go = obj as GameObject;
 			if (go == null)
 			{
+				if (!(obj is Component))
+				{
+					obj.destroyed = true;
+					return;
+				}
 				Component c = (Component)obj;
 				Finish(c);
 				c.gameObject.components.Remove(c);

@@ -22,8 +22,7 @@ public class CodeEnd : CodeComponent {
 		// The indent is removed before the brace is written, so "}" lines up with the header that
 		// opened the block.
 		CodeGenerator.RemoveTab ();
-		string code = CodeGenerator.Line ("}");
-		return code;
+		return CodeGenerator.Line ("}");
 	}
 
 }

@@ -205,8 +205,7 @@ public class CodeGenerator {
 
     // The template is loaded once and cached.
     if(baseSketchFile == null) {
-      string assetPath = "Arduino/base_sketch";
-      baseSketchFile = Resources.Load(assetPath) as TextAsset;
+      baseSketchFile = Resources.Load("Arduino/base_sketch") as TextAsset;
     }
 
     string sketch = baseSketchFile.text;

@@ -15,7 +15,6 @@ public class CodeNumberValue : CodeWithTextEntry
 
 	protected override string GenerateComponentCode()
 	{
-		string code = textEntry.textValue;
-		return code;
+		return textEntry.textValue;
 	}
 }

@@ -130,7 +130,7 @@ public class ComponentMap : MonoBehaviour {
 		int total = 0;
 
 		foreach (JSONNode componentNode in componentsArray) {
-			total += CountComponentChildren((JSONNode)componentNode);
+			total += CountComponentChildren(componentNode);
 		}
 
 		return total;

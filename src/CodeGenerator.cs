@@ -117,35 +117,35 @@ public class CodeGenerator {
   /// ultrasonic beats LED, LED beats analog, and analog beats the debug default.
   /// </summary>
   public static SensorType[] GetSensorTypes(bool debugMode) {
-    SensorType[] r = new SensorType[8];
+    SensorType[] sensorTypes = new SensorType[8];
 
     if(debugMode) {
       //turn all Sensors into analogs
-      for(int i = 0, l = r.Length; i < l; ++i) {
-        r[i] = SensorType.Analog;
+      for(int i = 0, l = sensorTypes.Length; i < l; ++i) {
+        sensorTypes[i] = SensorType.Analog;
       }
     }
 
     if(analogs != null) {
-      foreach (int v in analogs) {
-        r[v] = SensorType.Analog;
+      foreach (int portIndex in analogs) {
+        sensorTypes[portIndex] = SensorType.Analog;
       }
     }
     
     //Lights are only output! ;)
     if (lights != null) {
-      foreach (int v in lights) {
-        r[v] = SensorType.LED;
+      foreach (int portIndex in lights) {
+        sensorTypes[portIndex] = SensorType.LED;
       }
     }
 
     if(ultrasonics != null) {
-      foreach (int v in ultrasonics) {
-        r[v] = SensorType.Ultrasonic;
+      foreach (int portIndex in ultrasonics) {
+        sensorTypes[portIndex] = SensorType.Ultrasonic;
       }
     }
     
-    return r;
+    return sensorTypes;
   }
 
   public static string GenerateCode(System.Collections.Generic.List<CodeComponent> procedureComponents, System.Collections.Generic.List<CodeComponent> variableComponents, System.Collections.Generic.List<ControlComponent> physicalSensorComponents) {

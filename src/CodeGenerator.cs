@@ -151,17 +151,17 @@ public class CodeGenerator {
   public static string GenerateCode(System.Collections.Generic.List<CodeComponent> procedureComponents, System.Collections.Generic.List<CodeComponent> variableComponents, System.Collections.Generic.List<ControlComponent> physicalSensorComponents) {
     Reset();
 
-    string code = string.Empty;
+    string variables = string.Empty;
 
-    bool newLineNeeded = false;
+    bool newLineAdded = false;
     //DEFINE GLOBAL VARIABLES FIRST!
     foreach (CodeComponent c in variableComponents) {
       if (c is CodeMakeGlobal) {
-        if (!newLineNeeded) {
-          code += Line(string.Empty);
-          newLineNeeded = true;
+        if (!newLineAdded) {
+          variables += Line(string.Empty);
+          newLineAdded = true;
         }
-        code += c.GenerateDefinition ();
+        variables += c.GenerateDefinition ();
       }
     }
 
@@ -211,7 +211,7 @@ public class CodeGenerator {
     string sketch = baseSketchFile.text;
     // Matches the template's tabs to the space indentation of the generated code.
     sketch = sketch.Replace("\t", tabString);
-    sketch = sketch.Replace("%VARIABLES%", code);
+    sketch = sketch.Replace("%VARIABLES%", variables);
     sketch = sketch.Replace("%INIT%", init);
     sketch = sketch.Replace("%METHODS%", methods);
     

@@ -10,20 +10,20 @@ public class CodeWaitUntil : CodeComponent
 
 	protected override string GenerateComponentCode()
 	{
-		string code = "while (!(";
+		string logicCode = "while (!(";
 		if(logicConnection != null && logicConnection.attachedConnection != null){
-			code += logicConnection.attachedConnection.parentComponent.GenerateCode();
+			logicCode += logicConnection.attachedConnection.parentComponent.GenerateCode();
 		}
 		else{
-			code += "TRUE";
+			logicCode += "TRUE";
 		}
-		code += ") && brain.isRunning) {";
-		string code2 = CodeGenerator.Line(code);
+		logicCode += ") && brain.isRunning) {";
+		string code = CodeGenerator.Line(logicCode);
 		CodeGenerator.AddTab();
-		code2 += CodeGenerator.Line("brain.wait(0);");
+		code += CodeGenerator.Line("brain.wait(0);");
 		CodeGenerator.RemoveTab();
-		code2 += CodeGenerator.Line("}");
+		code += CodeGenerator.Line("}");
 
-		return code2;
+		return code;
 	}
 }

@@ -476,21 +476,21 @@ public class ComponentMap : MonoBehaviour {
 	}
 
 	public void PanToComponent(CodeComponent codeComponent) {
-		Vector3 targetPosition = transform.InverseTransformPoint(codeComponent.settingsHolder.position);
-		targetPosition.z = 0;
+		Vector3 holderPosition = transform.InverseTransformPoint(codeComponent.settingsHolder.position);
+		holderPosition.z = 0;
 		float swayDirection = codeComponent.settingsHolder.localPosition.x > 0 ? -200f : 200f;
 
 		// Moves the map so the settings holder lands near the origin, shifted 200 sideways away
 		// from the holder's side and 400 up.
-		Vector3 tragetPosition = -targetPosition * transform.localScale.x;
-		tragetPosition.x += swayDirection;
-		tragetPosition.y += 400;
+		Vector3 targetPosition = -holderPosition * transform.localScale.x;
+		targetPosition.x += swayDirection;
+		targetPosition.y += 400;
 
 		HOTween.To(transform, 0.5f, 
 			new TweenParms()
 			.AutoKill(true)
 			.Ease(EaseType.EaseOutCubic)
-			.Prop("localPosition", tragetPosition));
+			.Prop("localPosition", targetPosition));
 	}
 
 	public void CancelPan() {

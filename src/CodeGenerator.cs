@@ -117,51 +117,51 @@ public class CodeGenerator {
   /// ultrasonic beats LED, LED beats analog, and analog beats the debug default.
   /// </summary>
   public static SensorType[] GetSensorTypes(bool debugMode) {
-    SensorType[] r = new SensorType[8];
+    SensorType[] sensorTypes = new SensorType[8];
 
     if(debugMode) {
       //turn all Sensors into analogs
-      for(int i = 0, l = r.Length; i < l; ++i) {
-        r[i] = SensorType.Analog;
+      for(int i = 0, l = sensorTypes.Length; i < l; ++i) {
+        sensorTypes[i] = SensorType.Analog;
       }
     }
 
     if(analogs != null) {
-      foreach (int v in analogs) {
-        r[v] = SensorType.Analog;
+      foreach (int portIndex in analogs) {
+        sensorTypes[portIndex] = SensorType.Analog;
       }
     }
     
     //Lights are only output! ;)
     if (lights != null) {
-      foreach (int v in lights) {
-        r[v] = SensorType.LED;
+      foreach (int portIndex in lights) {
+        sensorTypes[portIndex] = SensorType.LED;
       }
     }
 
     if(ultrasonics != null) {
-      foreach (int v in ultrasonics) {
-        r[v] = SensorType.Ultrasonic;
+      foreach (int portIndex in ultrasonics) {
+        sensorTypes[portIndex] = SensorType.Ultrasonic;
       }
     }
     
-    return r;
+    return sensorTypes;
   }
 
   public static string GenerateCode(System.Collections.Generic.List<CodeComponent> procedureComponents, System.Collections.Generic.List<CodeComponent> variableComponents, System.Collections.Generic.List<ControlComponent> physicalSensorComponents) {
     Reset();
 
-    string code = string.Empty;
+    string variables = string.Empty;
 
-    bool newLineNeeded = false;
+    bool newLineAdded = false;
     //DEFINE GLOBAL VARIABLES FIRST!
     foreach (CodeComponent c in variableComponents) {
       if (c is CodeMakeGlobal) {
-        if (!newLineNeeded) {
-          code += Line(string.Empty);
-          newLineNeeded = true;
+        if (!newLineAdded) {
+          variables += Line(string.Empty);
+          newLineAdded = true;
         }
-        code += c.GenerateDefinition ();
+        variables += c.GenerateDefinition ();
       }
     }
 
@@ -205,14 +205,13 @@ public class CodeGenerator {
 
     // The template is loaded once and cached.
     if(baseSketchFile == null) {
-      string assetPath = "Arduino/base_sketch";
-      baseSketchFile = Resources.Load(assetPath) as TextAsset;
+      baseSketchFile = Resources.Load("Arduino/base_sketch") as TextAsset;
     }
 
     string sketch = baseSketchFile.text;
     // Matches the template's tabs to the space indentation of the generated code.
     sketch = sketch.Replace("\t", tabString);
-    sketch = sketch.Replace("%VARIABLES%", code);
+    sketch = sketch.Replace("%VARIABLES%", variables);
     sketch = sketch.Replace("%INIT%", init);
     sketch = sketch.Replace("%METHODS%", methods);
     

@@ -11,7 +11,7 @@ public class WinSerialPort : ISerialPort {
 	
 	private string portName;
 	private bool isOpen = false;
-	private bool drtEnable = false;
+	private bool dtrEnable = false;
 	private bool rtsEnable = false;
 	private int readTimeout = 10;
 	private int writeTimeout = 10;
@@ -74,10 +74,10 @@ public class WinSerialPort : ISerialPort {
 	
 	public bool DtrEnable {
 		get {
-			return this.drtEnable;
+			return this.dtrEnable;
 		}
 		set {
-			this.drtEnable = value;
+			this.dtrEnable = value;
 		}
 	}
 	

@@ -164,7 +164,7 @@ public class BrainBridgeController : MonoBehaviour, Stk500Helpers.Logger, Stk500
 		GameObject logGameObject = new GameObject();
 		logGameObject.name = "RemoteLogger " + this.loggerID++;
 		logGameObject.transform.parent = this.gameObject.transform;
-		RemoteLogger newLogger = logGameObject.AddComponent<RemoteLogger>() as RemoteLogger;
+		RemoteLogger newLogger = logGameObject.AddComponent<RemoteLogger>();
 		newLogger.serverUrl = this.debugLogServerUrl;
 		newLogger.version = this.version;
 		this.currentLogger = newLogger;

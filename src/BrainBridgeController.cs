@@ -539,7 +539,6 @@ public class BrainBridgeController : MonoBehaviour, Stk500Helpers.Logger, Stk500
 	
 	void Start () {
         // The epoch is 08:00 UTC, not midnight, so timestamps are 28800 s smaller than Unix time.
-        // RemoteLogger uses the same offset.
         this.epochStart = new DateTime(1970, 1, 1, 8, 0, 0, DateTimeKind.Utc);
 		UnityEngine.Random.seed = (int)this.getTimeStamp();
 		// Copied once at Start, so later changes to bluetoothDisconnectInterval do not alter the

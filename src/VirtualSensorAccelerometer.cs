@@ -100,7 +100,7 @@ public class VirtualSensorAccelerometer : VirtualSensorComponent
 		
 		// And finally, the outline of the circle will change location accordingly.
 		
-		float atan2 = Mathf.Atan2(finalOffsetY, finalOffsetX) * 57.29578f;
+		float atan2 = Mathf.Atan2(finalOffsetY, finalOffsetX) * Mathf.Rad2Deg;
 		
 		// Atan2 gives the angle from +X; subtracting 90 makes 0° point up.
 		shadow.transform.localRotation = Quaternion.Euler(0f, 0f, atan2 - 90f);

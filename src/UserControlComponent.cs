@@ -50,7 +50,7 @@ public class UserControlComponent : ControlComponent{
 				controlData[i].name = (string)data[i]["name"];
 				controlData[i].index = data[i]["index"].AsInt;
 				controlData[i].value = data[i]["value"].AsInt;
-				controlData[i].type = 0;
+				controlData[i].type = ControlTypes.NONE;
 			}
 		}
 	}

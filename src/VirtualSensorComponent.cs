@@ -75,7 +75,7 @@ public class VirtualSensorComponent : ControlComponent
 				controlData[i].name = array[i]["name"];
 				controlData[i].index = array[i]["index"].AsInt;
 				controlData[i].value = array[i]["value"].AsInt;
-				controlData[i].type = 0;
+				controlData[i].type = ControlTypes.NONE;
 			}
 		}
 	}

@@ -40,7 +40,7 @@ public class PhysicalSensorIR : PhysicalSensorComponent
 		sensor.text = dropdown.selectedData.value.ToString();
 
 		// The reading is taken as 0 to 1023 and turned into a percentage; 511.5 gives 50.
-		lightVal = Mathf.Round(sensorValue / 1023 * 100);
+		lightVal = Mathf.Round(sensorValue / BrainManager.MaxSensorValue * 100);
 
 		amount.text = Mathf.Round(sensorValue).ToString();
 

@@ -48,7 +48,7 @@ public class PhysicalSensorLight : PhysicalSensorComponent
 	private void UpdateReading(float sensorValue){
 		sensor.text = dropdown.selectedData.value.ToString();
 		// Turns a reading in the 0 to 1023 range into a rounded percent, so 512 gives 50.
-		lightVal = Mathf.Round(sensorValue / 1023.0f * 100);
+		lightVal = Mathf.Round(sensorValue / BrainManager.MaxSensorValue * 100);
 		amount.text = Mathf.Round(sensorValue).ToString();
 		// Brightness never drops below 0.3, so a dark sensor still shows a grey sprite; 50 percent
 		// gives 0.3 + 0.35 = 0.65.

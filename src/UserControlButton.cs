@@ -91,7 +91,7 @@ public class UserControlButton : UserControlComponent
 		// Presses in edit mode do not change the value or play the scale effect.
 		if(_mode == ControlsMode.Interactive){
 			HOTween.To(transform, 0.25f, new TweenParms().AutoKill(true).Ease(EaseType.EaseOutCubic).Prop("localScale", new Vector3(1.1f,1.1f,1)));
-			controlData[0].value = 1023;
+			controlData[0].value = BrainManager.MaxSensorValue;
 		}
 	}
 	

@@ -115,8 +115,8 @@ public class UserControlCoords : UserControlComponent
 			}
 			
 			// Knob at -180 gives 0, at 0 gives 511, at +180 gives 1023.
-			controlData[0].value = (int)((knob.transform.localPosition.x + extentsX) / (extentsX * 2) * 1023);
-			controlData[1].value = (int)((knob.transform.localPosition.y + extentsY) / (extentsY * 2) * 1023);
+			controlData[0].value = (int)((knob.transform.localPosition.x + extentsX) / (extentsX * 2) * BrainManager.MaxSensorValue);
+			controlData[1].value = (int)((knob.transform.localPosition.y + extentsY) / (extentsY * 2) * BrainManager.MaxSensorValue);
 		}
 	}
 	

@@ -99,8 +99,8 @@ public class UserControlJoystick : UserControlComponent
 			if(stickDrag || HOTween.IsTweening(stick.transform)){
 				// Each axis runs from -1023 to 1023; a stick 27.5 to the right sends X 511, and
 				// values keep coming while it springs back.
-				controlData[0].value = (int)((stick.transform.localPosition.x / edgeDistance) * 1023);
-				controlData[1].value = (int)((stick.transform.localPosition.y / edgeDistance) * 1023);
+				controlData[0].value = (int)((stick.transform.localPosition.x / edgeDistance) * BrainManager.MaxSensorValue);
+				controlData[1].value = (int)((stick.transform.localPosition.y / edgeDistance) * BrainManager.MaxSensorValue);
 			}else{
 				// At rest both axes send 0, the centre of this range.
 				controlData[0].value = 0;

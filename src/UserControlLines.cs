@@ -160,8 +160,8 @@ public class UserControlLines : UserControlComponent
 			
 			// Maps -180..180 to 0..1023: centre 0 gives (180/360)*1023 = 511 after truncation, the
 			// right edge gives 1023.
-			controlData[0].value = (int)((knob.transform.localPosition.x + extentsX) / (extentsX * 2f) * 1023f);
-			controlData[1].value = (int)((knob.transform.localPosition.y + extentsY) / (extentsY * 2f) * 1023f);
+			controlData[0].value = (int)((knob.transform.localPosition.x + extentsX) / (extentsX * 2f) * BrainManager.MaxSensorValue);
+			controlData[1].value = (int)((knob.transform.localPosition.y + extentsY) / (extentsY * 2f) * BrainManager.MaxSensorValue);
 			controlData[2].value = 0;
 		}
 	}

@@ -113,7 +113,7 @@ public class UserControlSlide : UserControlComponent
 			{
 				// The value is the knob's share of the travel: at half of extents it is
 				// round(0.5*1023) = 512.
-				amount.text = Mathf.Round(knob.transform.localPosition.y / extents * 1023f).ToString();
+				amount.text = Mathf.Round(knob.transform.localPosition.y / extents * BrainManager.MaxSensorValue).ToString();
 				// Parsed back from the rounded label so the sent value always matches what is
 				// shown.
 				controlData[0].value = int.Parse(amount.text);
@@ -121,7 +121,7 @@ public class UserControlSlide : UserControlComponent
 			
 			if (horizontal)
 			{
-				amount.text = Mathf.Round(knob.transform.localPosition.x / extents * 1023f).ToString();
+				amount.text = Mathf.Round(knob.transform.localPosition.x / extents * BrainManager.MaxSensorValue).ToString();
 				controlData[0].value = int.Parse(amount.text);
 			}
 			

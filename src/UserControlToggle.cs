@@ -61,7 +61,7 @@ public class UserControlToggle : UserControlComponent
 			
 			else
 			{
-				controlData[0].value = 1023;
+				controlData[0].value = BrainManager.MaxSensorValue;
 				toggled = true;
 				On.SetActive(true);
 				Off.SetActive(false);

@@ -67,8 +67,8 @@ public class VirtualSensorAccelerometer : VirtualSensorComponent
 		
 		float offsetFactor = 1f;
 		
-		float offsetX = inputAccelX / 1023f * circleMax;
-		float offsetY = inputAccelY / 1023f * circleMax;
+		float offsetX = inputAccelX / BrainManager.MaxSensorValue * circleMax;
+		float offsetY = inputAccelY / BrainManager.MaxSensorValue * circleMax;
 		
 		float dialScreenPos = Mathf.Sqrt( offsetX * offsetX + offsetY * offsetY );
 		

@@ -60,7 +60,7 @@ public class VirtualSensorBrightness : VirtualSensorComponent
 	void UpdateReading(float sensorValue)
 	{
 		// Converts the 0–1023 reading to a 0–100 percent.
-		lightVal = Mathf.Round(sensorValue / 1023f * 100);
+		lightVal = Mathf.Round(sensorValue / BrainManager.MaxSensorValue * 100);
 
 		amount.text = Mathf.Round(sensorValue).ToString();
 		

@@ -70,7 +70,7 @@ public class VirtualSensorMicrophone : VirtualSensorComponent {
 	/// Maps a level in 0..1023 onto a 0..180 degree sweep, so 511.5 turns the dial to 90 degrees.
 	/// </summary>
 	void UpdateReading(float sensorValue) {
-		float fillValue = sensorValue / 1023f;
+		float fillValue = sensorValue / BrainManager.MaxSensorValue;
 		// Readout is rounded to a whole number, while the dial uses the unrounded value.
 		amount.text = Mathf.Round(sensorValue).ToString();
 		readingRot = Quaternion.Euler(0, 0, fillValue * 180);

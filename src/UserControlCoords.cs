@@ -76,11 +76,11 @@ public class UserControlCoords : UserControlComponent
 	
 	private void UpdateReading(){
 		if(knobDrag){
-			Vector2 wScale = manager.currWindowMove - windowStart;
+			Vector2 diff = manager.currWindowMove - windowStart;
 		
 			// Moves the knob in world space, then the checks below keep it inside the extents in
 			// local space.
-			knob.transform.position = knobStart + new Vector3(wScale.x,wScale.y,0);
+			knob.transform.position = knobStart + new Vector3(diff.x,diff.y,0);
 			
 			if(vertical && horizontal){
 				if(knob.transform.localPosition.x < -extentsX){

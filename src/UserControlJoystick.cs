@@ -71,16 +71,16 @@ public class UserControlJoystick : UserControlComponent
 			
 			Touch thisTouch = touchWithID(touchID);
 			
-			Vector2 wScale;
+			Vector2 diff;
 			
 			// An id of -1 or a finger that has gone leads back to the mouse path.
 			if(Input.touches.Length>0 && thisTouch.fingerId>=0){
-				wScale = manager.WindowCamera.camera.ScreenToWorldPoint(thisTouch.position) - (Vector3)windowStart;
+				diff = manager.WindowCamera.camera.ScreenToWorldPoint(thisTouch.position) - (Vector3)windowStart;
 			}else{
-				wScale = manager.currWindowMove - windowStart;
+				diff = manager.currWindowMove - windowStart;
 			}
 			
-			stick.transform.position = stickStart + new Vector3(wScale.x,wScale.y,0);
+			stick.transform.position = stickStart + new Vector3(diff.x,diff.y,0);
 			
 			Vector2 normal = (Vector2)stick.transform.localPosition - new Vector2(0,0);
 			normal.Normalize();

@@ -84,22 +84,22 @@ public class UserControlSwipe : UserControlComponent
 			float tempXNorm = Mathf.Round(diffNorm.x * 2.0f) / 2.0f;
 			float tempYNorm = Mathf.Round(diffNorm.y * 2.0f) / 2.0f;
 			
-			int swipe = 0;
+			int direction = 0;
 			
 			// Later rules overwrite earlier ones, so the order decides the result where two
 			// patterns match.
-			if (tempXNorm == 0.0f && tempYNorm == 1.0f) { swipe = 1; }
-			if (tempXNorm > 0.0f && tempYNorm == 0.5f) { swipe = 2; }
-			if (tempXNorm == 0.5f && tempYNorm > 0.0f) { swipe = 2; }
-			if (tempXNorm == 1.0f && tempYNorm == 0.0f) { swipe = 3; }
-			if (tempXNorm > 0.0f && tempYNorm == -0.5f) { swipe = 4; }
-			if (tempXNorm == 0.5f && tempYNorm < 0.0f) { swipe = 4; }
-			if (tempXNorm == 0.0f && tempYNorm == -1.0f) { swipe = 5; }
-			if (tempXNorm < 0.0f && tempYNorm == -0.5f) { swipe = 6; }
-			if (tempXNorm == -0.5f && tempYNorm < 0.0f) { swipe = 6; }
-			if (tempXNorm == -1.0f && tempYNorm == 0.0f) { swipe = 7; }
-			if (tempXNorm < 0.0f && tempYNorm == 0.5f) { swipe = 8; }
-			if (tempXNorm == -0.5f && tempYNorm > 0.0f) { swipe = 8; }
+			if (tempXNorm == 0.0f && tempYNorm == 1.0f) { direction = 1; }
+			if (tempXNorm > 0.0f && tempYNorm == 0.5f) { direction = 2; }
+			if (tempXNorm == 0.5f && tempYNorm > 0.0f) { direction = 2; }
+			if (tempXNorm == 1.0f && tempYNorm == 0.0f) { direction = 3; }
+			if (tempXNorm > 0.0f && tempYNorm == -0.5f) { direction = 4; }
+			if (tempXNorm == 0.5f && tempYNorm < 0.0f) { direction = 4; }
+			if (tempXNorm == 0.0f && tempYNorm == -1.0f) { direction = 5; }
+			if (tempXNorm < 0.0f && tempYNorm == -0.5f) { direction = 6; }
+			if (tempXNorm == -0.5f && tempYNorm < 0.0f) { direction = 6; }
+			if (tempXNorm == -1.0f && tempYNorm == 0.0f) { direction = 7; }
+			if (tempXNorm < 0.0f && tempYNorm == 0.5f) { direction = 8; }
+			if (tempXNorm == -0.5f && tempYNorm > 0.0f) { direction = 8; }
 			
 			float distance = Vector2.Distance(manager.currWindowMove, windowStart);
 			
@@ -107,7 +107,7 @@ public class UserControlSwipe : UserControlComponent
 			// continued dragging can register further swipes.
 			if (distance > 50.0f)
 			{
-				SetAmount(swipe);
+				SetAmount(direction);
 				
 				windowStart = manager.currWindowMove;
 				swipeDrag = true;
@@ -116,9 +116,9 @@ public class UserControlSwipe : UserControlComponent
 		}
 	}
 	
-	private void SetAmount(int Direction)
+	private void SetAmount(int direction)
 	{
-		if (Direction == 0)
+		if (direction == 0)
 		{
 			title.gameObject.SetActive(true);
 			arrow.gameObject.SetActive(false);
@@ -130,11 +130,11 @@ public class UserControlSwipe : UserControlComponent
 			arrow.gameObject.SetActive(true);
 			
 			// Rotates the arrow 45° clockwise for each step past up: direction 3 gives -90°.
-			arrow.transform.localRotation = Quaternion.Euler(new Vector3(0f, 0f, -45 * (Direction - 1)));
+			arrow.transform.localRotation = Quaternion.Euler(new Vector3(0f, 0f, -45 * (direction - 1)));
 		}
 		
-		amount.text = Direction.ToString();
-		controlData[0].value = Direction;
+		amount.text = direction.ToString();
+		controlData[0].value = direction;
 	}
 	
 	public void InteractiveMode()

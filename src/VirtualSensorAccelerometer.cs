@@ -70,13 +70,13 @@ public class VirtualSensorAccelerometer : VirtualSensorComponent
 		float offsetX = inputAccelX / BrainManager.MaxSensorValue * circleMax;
 		float offsetY = inputAccelY / BrainManager.MaxSensorValue * circleMax;
 		
-		float dialScreenPos = Mathf.Sqrt( offsetX * offsetX + offsetY * offsetY );
+		float offsetLength = Mathf.Sqrt( offsetX * offsetX + offsetY * offsetY );
 		
 		// Clamps the dot to a circle: for offsets (150,150), length ≈ 212, factor ≈ 0.71, giving
 		// about (106,106).
-		if ( dialScreenPos > circleMax )
+		if ( offsetLength > circleMax )
 		{
-			offsetFactor = circleMax / dialScreenPos;
+			offsetFactor = circleMax / offsetLength;
 		}
 		
 		float finalOffsetX = offsetX * offsetFactor;
@@ -93,10 +93,10 @@ public class VirtualSensorAccelerometer : VirtualSensorComponent
 		
 		float distanceToCenter = Vector2.Distance(new Vector2(0f, 0), circle.transform.localPosition);
 		
-		tk2dSprite move = shadow.FindChild("Graphic").GetComponent<tk2dSprite>();
+		tk2dSprite shadowGraphic = shadow.FindChild("Graphic").GetComponent<tk2dSprite>();
 		
 		// Shadow opacity grows with distance: 0 at centre, fully opaque at 150.
-		move.color = new Color(1, 1, 1, distanceToCenter / 150);
+		shadowGraphic.color = new Color(1, 1, 1, distanceToCenter / 150);
 		
 		// And finally, the outline of the circle will change location accordingly.
 		

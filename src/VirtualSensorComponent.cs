@@ -89,10 +89,10 @@ public class VirtualSensorComponent : ControlComponent
 	
 	protected override JSONClass GetSaveSettings()
 	{
-		JSONClass map = new JSONClass();
+		JSONClass settings = new JSONClass();
 		
-		map["name"] = nameTextEntry.textValue;
-		map["activateMode"] = dropdown.selectedData.value.ToString();
+		settings["name"] = nameTextEntry.textValue;
+		settings["activateMode"] = dropdown.selectedData.value.ToString();
 		
 		int count = controlData.Length;
 		JSONArray array = new JSONArray();
@@ -108,9 +108,9 @@ public class VirtualSensorComponent : ControlComponent
 			array[i] = data;
 		}
 		
-		map["controlData"] = array;
+		settings["controlData"] = array;
 		
-		return map;
+		return settings;
 	}
 	
 	VirtualSensorActivateMode lastMode;

@@ -433,10 +433,10 @@ public class ControlMap : MonoBehaviour  {
 		Vector3 offset = transform.InverseTransformPoint(controlComponent.settingsHolder.position);
 		offset.z = 0;
 
-		float va = controlComponent.settingsHolder.localPosition.x > 0 ? -200 : 200;
+		float sideOffset = controlComponent.settingsHolder.localPosition.x > 0 ? -200 : 200;
 
 		Vector3 adjustment = -offset * transform.localScale.x;
-		adjustment.x += va;
+		adjustment.x += sideOffset;
 		adjustment.y += 400;
 
 		HOTween.To(transform, 0.5f, new TweenParms().AutoKill(true).Ease(EaseType.EaseOutCubic).Prop("localPosition", (Vector3)adjustment));

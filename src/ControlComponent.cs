@@ -470,9 +470,7 @@ public class ControlComponent : MonoBehaviour {
 
 		// The type string has to match a prefab name in ControlMap.controlComponentPrefabsByName,
 		// or loading this entry fails.
-		string type = overrideType.Length > 0 ? overrideType : GetType().ToString();
-
-		save["type"] = type;
+		save["type"] = overrideType.Length > 0 ? overrideType : GetType().ToString();
 
 		if(includePosition)
 		{

@@ -216,9 +216,7 @@ public class ControlMap : MonoBehaviour  {
 		
 		if(componentNode["x"] != null && componentNode["y"] != null)
 		{
-			Vector2 controlPosition = new Vector2(componentNode["x"].AsFloat, componentNode["y"].AsFloat);
-			
-			controlComponent.transform.localPosition = controlPosition;
+			controlComponent.transform.localPosition = new Vector2(componentNode["x"].AsFloat, componentNode["y"].AsFloat);
 		}
 	}
 
@@ -439,7 +437,7 @@ public class ControlMap : MonoBehaviour  {
 		adjustment.x += sideOffset;
 		adjustment.y += 400;
 
-		HOTween.To(transform, 0.5f, new TweenParms().AutoKill(true).Ease(EaseType.EaseOutCubic).Prop("localPosition", (Vector3)adjustment));
+		HOTween.To(transform, 0.5f, new TweenParms().AutoKill(true).Ease(EaseType.EaseOutCubic).Prop("localPosition", adjustment));
 	}
 
 	public void CancelPan()
@@ -566,10 +564,8 @@ public class ControlMap : MonoBehaviour  {
 
 		for(int i=0; i<numComponents; i++)
 		{
-			ControlComponent c = componentList[i];
-
 			// Positions are included so a loaded layout restores each widget where it was.
-			componentsArray[i] = c.GetSaveData(true);
+			componentsArray[i] = componentList[i].GetSaveData(true);
 		}
 
 		map.Add("components", componentsArray);

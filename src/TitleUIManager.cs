@@ -447,7 +447,7 @@ public class TitleUIManager : MonoBehaviour
             if (child.name == "PulloutMenu") {
                 didKillPullout = true;
                 // The retracting menu is renamed so that exact-name searches for "PulloutMenu"
-                // skip it while it animates out. Searches using IndexOf, as in ChangeSizeMenuSize,
+                // skip it while it animates out. Searches using IndexOf, as in ChangeSideMenuSize,
                 // still match it.
                 child.name = "PulloutMenu-Cleaning";
                 TweenParms tp = new TweenParms();
@@ -801,7 +801,7 @@ public class TitleUIManager : MonoBehaviour
                 for (int i = 0; i < SideMenuItems; i++)
                 {
                     GameObject MenuObject = Instantiate(SideItem) as GameObject;
-                    // The item index is stored in the tag. ChangeSizeMenuSize parses it back to
+                    // The item index is stored in the tag. ChangeSideMenuSize parses it back to
                     // restack the items.
                     MenuObject.tag = i.ToString();
                     MenuObject.transform.parent = SideMenu.transform;
@@ -958,7 +958,7 @@ public class TitleUIManager : MonoBehaviour
         Destroy(gameObject);
     }
     
-    private void ChangeSizeMenuSize(bool crunch, bool instant = false)
+    private void ChangeSideMenuSize(bool crunch, bool instant = false)
     {
         // Size SideMenu
         float itemWidth = 160f;
@@ -1104,9 +1104,9 @@ public class TitleUIManager : MonoBehaviour
         if (pullOut)
         {
             statusOpened = 1;
-            // statusOpened must be set before resizing, because ChangeSizeMenuSize reads it to
+            // statusOpened must be set before resizing, because ChangeSideMenuSize reads it to
             // pick heights and lengths.
-            ChangeSizeMenuSize(true, false);
+            ChangeSideMenuSize(true, false);
 
             TweenParms tp2 = new TweenParms();
             tp2.AutoKill(true);
@@ -1129,7 +1129,7 @@ public class TitleUIManager : MonoBehaviour
             }
 
             statusOpened = 0;
-            ChangeSizeMenuSize(false, false);
+            ChangeSideMenuSize(false, false);
 
             TweenParms tp2 = new TweenParms();
             tp2.AutoKill(true);

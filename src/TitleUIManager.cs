@@ -954,8 +954,8 @@ public class TitleUIManager : MonoBehaviour
     {
         // HOTween hands over the OnComplete extra arguments as an object array. Its first element
         // is the object to destroy.
-        GameObject gameObject = (e.parms as object[])[0] as GameObject;
-        Destroy(gameObject);
+        GameObject target = (e.parms as object[])[0] as GameObject;
+        Destroy(target);
     }
     
     private void ChangeSideMenuSize(bool crunch, bool instant = false)

@@ -2289,9 +2289,9 @@ public class TitleUIManager : MonoBehaviour
         // Progress is each map's percent weighted by its share of the components. For example, 30
         // and 10 components at 0.5 and 1.0 give 0.5*0.75 + 1.0*0.25 = 0.625.
         float totalComponents = componentMap.totalComponents + controlMap.totalComponents;
-        float parentPercent = (float)componentMap.totalComponents / (float)totalComponents;
-        float childPercent = (float)controlMap.totalComponents / (float)totalComponents;
-        float percentLoaded = componentMap.percentLoaded * parentPercent + controlMap.percentLoaded * childPercent;
+        float componentShare = (float)componentMap.totalComponents / totalComponents;
+        float controlShare = (float)controlMap.totalComponents / totalComponents;
+        float percentLoaded = componentMap.percentLoaded * componentShare + controlMap.percentLoaded * controlShare;
         loadingBar.SetPercent(percentLoaded);
     }
     

@@ -575,7 +575,7 @@ public class TitleUIManager : MonoBehaviour
             if (furthestItemTransform != null && furthestItemTransform.GetComponent<BoxCollider>() != null)
                 contentLength = (int)Mathf.Abs(furthestItem) + (int)((furthestItemTransform.GetComponent<BoxCollider>().size.y * 0.5f * furthestItemTransform.localScale.y) + 50f);
             else
-                contentLength = (int)Mathf.Abs(furthestItem) + (int)100;
+                contentLength = (int)Mathf.Abs(furthestItem) + 100;
 
             PulloutMenu.transform.FindChild("ScrollButton").GetComponent<tk2dUIScrollableArea>().contentContainer = ComponentContainer;
 
@@ -793,7 +793,7 @@ public class TitleUIManager : MonoBehaviour
                 SideMenuItems = 5;
                 // The items share the height below the header and above the tray. For example, a
                 // native height of 1536 with the tray closed gives (1536 - 120) / 5 = 283.2.
-                itemHeight = ((float)UICamera.NativeResolution.y - ((float)statusOpened * StatusOffset) - HeaderOffset) / (float)SideMenuItems;
+                itemHeight = (UICamera.NativeResolution.y - ((float)statusOpened * StatusOffset) - HeaderOffset) / (float)SideMenuItems;
 
                 SideMenu = new GameObject("SideMenu");
                 SideMenu.transform.parent = UICamera.transform.FindChild("Anchor (UpperLeft)");
@@ -866,7 +866,7 @@ public class TitleUIManager : MonoBehaviour
                 break;
             case "Controls":
                 SideMenuItems = 3;
-                itemHeight = ((float)UICamera.NativeResolution.y - ((float)statusOpened * StatusOffset) - HeaderOffset) / (float)SideMenuItems;
+                itemHeight = (UICamera.NativeResolution.y - ((float)statusOpened * StatusOffset) - HeaderOffset) / (float)SideMenuItems;
 
                 SideMenu = new GameObject("SideMenu");
                 SideMenu.transform.parent = UICamera.transform.FindChild("Anchor (UpperLeft)");
@@ -970,7 +970,7 @@ public class TitleUIManager : MonoBehaviour
                 continue;
             }
             int SideMenuItems = SideMenu.childCount;
-            itemHeight = ((float)UICamera.NativeResolution.y - ((float)statusOpened * StatusOffset) - HeaderOffset) / (float)SideMenuItems;
+            itemHeight = (UICamera.NativeResolution.y - ((float)statusOpened * StatusOffset) - HeaderOffset) / (float)SideMenuItems;
             foreach (Transform SideMenuItem in SideMenu)
             {
                 BoxCollider Collide = SideMenuItem.GetComponent<BoxCollider>();

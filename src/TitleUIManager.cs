@@ -584,11 +584,11 @@ public class TitleUIManager : MonoBehaviour
             scrollOpenLength = contentLength;
             // With the status tray open, the scrollbar is 300 shorter, matching the tray's
             // StatusOffset.
-            scrollbarOpenLength = scrollbarClosedLength - 300f;
+            scrollbarOpenLength = scrollbarClosedLength - StatusOffset;
 
             if (statusOpened == 1) {
                 PulloutMenu.transform.FindChild("ScrollButton").GetComponent<tk2dUIScrollableArea>().ContentLength = contentLength;
-                PulloutMenu.transform.FindChild("ScrollButton").GetComponent<tk2dUIScrollableArea>().VisibleAreaLength = 1416f - 300f;
+                PulloutMenu.transform.FindChild("ScrollButton").GetComponent<tk2dUIScrollableArea>().VisibleAreaLength = 1416f - StatusOffset;
                 PulloutMenu.transform.FindChild("Scrollbar").GetComponent<tk2dUIScrollbar>().scrollBarLength = scrollbarOpenLength;
             } else {
                 PulloutMenu.transform.FindChild("ScrollButton").GetComponent<tk2dUIScrollableArea>().ContentLength = contentLength;
@@ -1037,7 +1037,7 @@ public class TitleUIManager : MonoBehaviour
             {
                 if (statusOpened == 1) {
                     PulloutMenu.transform.FindChild("ScrollButton").GetComponent<tk2dUIScrollableArea>().ContentLength = scrollOpenLength;
-                    PulloutMenu.transform.FindChild("ScrollButton").GetComponent<tk2dUIScrollableArea>().VisibleAreaLength = 1416f - 300f;
+                    PulloutMenu.transform.FindChild("ScrollButton").GetComponent<tk2dUIScrollableArea>().VisibleAreaLength = 1416f - StatusOffset;
                     PulloutMenu.transform.FindChild("Scrollbar").GetComponent<tk2dUIScrollbar>().scrollBarLength = scrollbarOpenLength;
                 } else {
                     PulloutMenu.transform.FindChild("ScrollButton").GetComponent<tk2dUIScrollableArea>().ContentLength = scrollClosedLength;
@@ -1118,7 +1118,7 @@ public class TitleUIManager : MonoBehaviour
             tp.AutoKill(true);
             tp.Ease(EaseType.EaseOutCubic);
             // The tray sits at y 300 when open, 0 when closed and -100 when hidden.
-            tp.Prop("localPosition", new Vector3(StatusMenu.transform.localPosition.x, 300f, StatusMenu.transform.localPosition.z));
+            tp.Prop("localPosition", new Vector3(StatusMenu.transform.localPosition.x, StatusOffset, StatusMenu.transform.localPosition.z));
             HOTween.To(StatusMenu.transform, TransitionSpeed, tp);
         }
         else

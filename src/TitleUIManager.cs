@@ -1224,7 +1224,7 @@ public class TitleUIManager : MonoBehaviour
         
         MainMenuSelected = sectionName;
         // Inputs stay off until SetupSideMenu finishes. When no side menu is built, they are
-        // re-enabled right away (1177).
+        // re-enabled right away.
         DisableInputs();
         GoToMainMenu(sectionName, !projectLoaded);
 
@@ -1763,7 +1763,7 @@ public class TitleUIManager : MonoBehaviour
             Vector2 dragVec = currUIMove - startMove;
             // For layer 10 items, a drag starts only once it is mostly horizontal: more than 25
             // across while under 40 vertical. Layer 11 items start on any movement over 5. A
-            // vertical move over 40 without a start (1694) abandons the grab, so the pullout
+            // vertical move over 40 without a start abandons the grab, so the pullout
             // scroll keeps the gesture.
             if ((Mathf.Abs(dragVec.x) > 25f && Mathf.Abs(dragVec.y) < 40f) || potentialGrab.layer == 11)
             {

@@ -386,8 +386,7 @@ public class LibraryBrowser : MonoBehaviour
     {
         if (!animating && currentPageIndex < numPages - 1)
         {
-            int pageIndex = currentPageIndex + 1;
-            GotoPage(pageIndex, true);
+            GotoPage(currentPageIndex + 1, true);
         }
     }
     
@@ -396,8 +395,7 @@ public class LibraryBrowser : MonoBehaviour
     {
         if (!animating && currentPageIndex > 0)
         {
-            int pageIndex = currentPageIndex - 1;
-            GotoPage(pageIndex, true);
+            GotoPage(currentPageIndex - 1, true);
         }
     }
     

@@ -2218,8 +2218,7 @@ public class TitleUIManager : MonoBehaviour
                 // overwriting.
                 saveView.saveName = string.Empty;
                 codeView.titleText.text = "Untitled";
-                string jsonString = json.text;
-                LoadProgramFromJSON(jsonString);
+                LoadProgramFromJSON(json.text);
             } else {
                 Debug.LogWarning("NOT Found! " + jsonResourceName);
             }

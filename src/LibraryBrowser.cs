@@ -562,7 +562,7 @@ public class LibraryBrowser : MonoBehaviour
                 {
                     // The last horizontal move delta is used as flick speed on release; more than
                     // 25 pixels pages without passing anchorOffset.
-                    inertiaDistance = (float)Input.GetTouch(0).deltaPosition.x;
+                    inertiaDistance = Input.GetTouch(0).deltaPosition.x;
                 }
             }
             else

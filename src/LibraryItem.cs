@@ -48,7 +48,7 @@ public class LibraryItem : tk2dUIItem
 		titleColorFaded = titleColor;
 		titleColorFaded.a *= 0.25f;
 
-		manager = (TitleUIManager)FindObjectOfType<TitleUIManager>();
+		manager = FindObjectOfType<TitleUIManager>();
 	}
 
 	/// <summary>

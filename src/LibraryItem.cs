@@ -138,10 +138,10 @@ public class LibraryItem : tk2dUIItem
 	{
 		if(dragging)
 		{
-			Vector3 winDrag = manager.currUIMove;
-			winDrag.z = 1;
+			Vector3 worldPos = manager.currUIMove;
+			worldPos.z = 1;
 
-            drag.transform.position = Vector3.Lerp(drag.transform.position, winDrag, 0.25f);
+            drag.transform.position = Vector3.Lerp(drag.transform.position, worldPos, 0.25f);
 
             // Distance is taken in the XY plane only, so the z set above does not affect the
             // open/closed test.

@@ -578,11 +578,10 @@ public class UsersBrowser : MonoBehaviour
 		// The arrows fade as the content is dragged, and are fully transparent 100 units away from
 		// where the drag started.
 		float alpha = 1.0f - Mathf.Abs(Vector3.Distance(contentHolder.transform.localPosition, startAnchorPos)/100);
-		// The names are swapped, but both sprites get the same alpha, so the result is the same.
-		tk2dBaseSprite nextSprite = prevButton.gameObject.GetComponent<tk2dBaseSprite>();
-		tk2dBaseSprite prevSprite = nextButton.gameObject.GetComponent<tk2dBaseSprite>();
-		nextSprite.color = new Color(nextSprite.color.r, nextSprite.color.g, nextSprite.color.b, alpha);
+		tk2dBaseSprite prevSprite = prevButton.gameObject.GetComponent<tk2dBaseSprite>();
+		tk2dBaseSprite nextSprite = nextButton.gameObject.GetComponent<tk2dBaseSprite>();
 		prevSprite.color = new Color(prevSprite.color.r, prevSprite.color.g, prevSprite.color.b, alpha);
+		nextSprite.color = new Color(nextSprite.color.r, nextSprite.color.g, nextSprite.color.b, alpha);
     }
 	
 	private void HandleDown(tk2dUIItem clickedItem)

@@ -379,12 +379,12 @@ public class UsersBrowser : MonoBehaviour
 		userDirectories = usersDirectory.GetDirectories();
 		
 		// Compare function that checks directories alphabetically
-		Comparison<DirectoryInfo> cw = delegate(DirectoryInfo x, DirectoryInfo y)
+		Comparison<DirectoryInfo> byName = delegate(DirectoryInfo x, DirectoryInfo y)
 		{
 			return string.Compare(x.Name, y.Name, StringComparison.CurrentCultureIgnoreCase);
 		};
 		
-		Array.Sort(userDirectories, cw);
+		Array.Sort(userDirectories, byName);
 		
 		// The +1 counts the new-user slot: 5 users fit on 1 page, and 6 users need 2 pages.
 		numPages = Mathf.CeilToInt((userDirectories.Length + 1) / 6f);

@@ -158,7 +158,7 @@ public class SaveView : MonoBehaviour {
         // Set at the start, so isOpen reads true for the whole slide-in.
         _isOpen = true;
         Vector3 showPosition = new Vector3(0, pullout.transform.localPosition.y, pullout.transform.localPosition.z);
-        Vector3 rotatedScale = Vector3.one;
+        Vector3 arrowScale = Vector3.one;
 
         gameObject.SetActive(true);
 
@@ -170,13 +170,13 @@ public class SaveView : MonoBehaviour {
 
             // The arrow grows over the second half of the slide. With the default 0.33 s it starts
             // at delay + 0.165 and lasts 0.165 s.
-            HOTween.To(arrowSprite, transitionSpeed / 2, new TweenParms().AutoKill(true).Ease(EaseType.EaseOutCubic).Prop("scale", rotatedScale).Delay(delay + (transitionSpeed / 2))); 
+            HOTween.To(arrowSprite, transitionSpeed / 2, new TweenParms().AutoKill(true).Ease(EaseType.EaseOutCubic).Prop("scale", arrowScale).Delay(delay + (transitionSpeed / 2))); 
             HOTween.To(pullout.transform, transitionSpeed, new TweenParms().AutoKill(true).Ease(EaseType.EaseOutCubic).Prop("localPosition", showPosition).Delay(delay).OnComplete(ShowComplete) );
         }
         else
         {
             pullout.transform.localPosition = showPosition;
-            arrowSprite.scale = rotatedScale;
+            arrowSprite.scale = arrowScale;
 
             titleManager.EnableInputs();
         }
@@ -193,19 +193,19 @@ public class SaveView : MonoBehaviour {
     {
         // x 650 places the pullout off to the right. The arrow scales to zero as it goes.
         Vector3 hidePosition = new Vector3(650, pullout.transform.localPosition.y, pullout.transform.localPosition.z);
-        Vector3 rotatedScale = Vector3.zero;
+        Vector3 arrowScale = Vector3.zero;
 
         if (animate)
         {
             titleManager.DisableInputs();
 
-            HOTween.To(arrowSprite, transitionSpeed / 2, new TweenParms().AutoKill(true).Ease(EaseType.EaseOutCubic).Prop("scale", rotatedScale)); 
+            HOTween.To(arrowSprite, transitionSpeed / 2, new TweenParms().AutoKill(true).Ease(EaseType.EaseOutCubic).Prop("scale", arrowScale)); 
             HOTween.To(pullout.transform, transitionSpeed, new TweenParms().AutoKill(true).Ease(EaseType.EaseOutCubic).Prop("localPosition", hidePosition).OnComplete(HideComplete) );
         }
         else
         {
             pullout.transform.localPosition = hidePosition;
-            arrowSprite.scale = rotatedScale;
+            arrowSprite.scale = arrowScale;
             gameObject.SetActive(false);
             // Only the non-animated path clears the flag, so an animated Hide keeps isOpen true
             // until HideComplete runs.

@@ -1408,7 +1408,7 @@ public class TitleUIManager : MonoBehaviour
         DeselectComponent();
 
         if (saveView.isOpen) {
-            saveView.Hide(true, 0.33f);
+            saveView.Hide(true, TransitionSpeed);
         }
     }
 

@@ -386,8 +386,7 @@ public class LibraryBrowser : MonoBehaviour
     {
         if (!animating && currentPageIndex < numPages - 1)
         {
-            int pageIndex = currentPageIndex + 1;
-            GotoPage(pageIndex, true);
+            GotoPage(currentPageIndex + 1, true);
         }
     }
     
@@ -396,8 +395,7 @@ public class LibraryBrowser : MonoBehaviour
     {
         if (!animating && currentPageIndex > 0)
         {
-            int pageIndex = currentPageIndex - 1;
-            GotoPage(pageIndex, true);
+            GotoPage(currentPageIndex - 1, true);
         }
     }
     
@@ -564,7 +562,7 @@ public class LibraryBrowser : MonoBehaviour
                 {
                     // The last horizontal move delta is used as flick speed on release; more than
                     // 25 pixels pages without passing anchorOffset.
-                    inertiaDistance = (float)Input.GetTouch(0).deltaPosition.x;
+                    inertiaDistance = Input.GetTouch(0).deltaPosition.x;
                 }
             }
             else

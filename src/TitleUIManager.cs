@@ -447,7 +447,7 @@ public class TitleUIManager : MonoBehaviour
             if (child.name == "PulloutMenu") {
                 didKillPullout = true;
                 // The retracting menu is renamed so that exact-name searches for "PulloutMenu"
-                // skip it while it animates out. Searches using IndexOf, as in ChangeSizeMenuSize,
+                // skip it while it animates out. Searches using IndexOf, as in ChangeSideMenuSize,
                 // still match it.
                 child.name = "PulloutMenu-Cleaning";
                 TweenParms tp = new TweenParms();
@@ -575,7 +575,7 @@ public class TitleUIManager : MonoBehaviour
             if (furthestItemTransform != null && furthestItemTransform.GetComponent<BoxCollider>() != null)
                 contentLength = (int)Mathf.Abs(furthestItem) + (int)((furthestItemTransform.GetComponent<BoxCollider>().size.y * 0.5f * furthestItemTransform.localScale.y) + 50f);
             else
-                contentLength = (int)Mathf.Abs(furthestItem) + (int)100;
+                contentLength = (int)Mathf.Abs(furthestItem) + 100;
 
             PulloutMenu.transform.FindChild("ScrollButton").GetComponent<tk2dUIScrollableArea>().contentContainer = ComponentContainer;
 
@@ -584,11 +584,11 @@ public class TitleUIManager : MonoBehaviour
             scrollOpenLength = contentLength;
             // With the status tray open, the scrollbar is 300 shorter, matching the tray's
             // StatusOffset.
-            scrollbarOpenLength = scrollbarClosedLength - 300f;
+            scrollbarOpenLength = scrollbarClosedLength - StatusOffset;
 
             if (statusOpened == 1) {
                 PulloutMenu.transform.FindChild("ScrollButton").GetComponent<tk2dUIScrollableArea>().ContentLength = contentLength;
-                PulloutMenu.transform.FindChild("ScrollButton").GetComponent<tk2dUIScrollableArea>().VisibleAreaLength = 1416f - 300f;
+                PulloutMenu.transform.FindChild("ScrollButton").GetComponent<tk2dUIScrollableArea>().VisibleAreaLength = 1416f - StatusOffset;
                 PulloutMenu.transform.FindChild("Scrollbar").GetComponent<tk2dUIScrollbar>().scrollBarLength = scrollbarOpenLength;
             } else {
                 PulloutMenu.transform.FindChild("ScrollButton").GetComponent<tk2dUIScrollableArea>().ContentLength = contentLength;
@@ -793,7 +793,7 @@ public class TitleUIManager : MonoBehaviour
                 SideMenuItems = 5;
                 // The items share the height below the header and above the tray. For example, a
                 // native height of 1536 with the tray closed gives (1536 - 120) / 5 = 283.2.
-                itemHeight = ((float)UICamera.NativeResolution.y - ((float)statusOpened * StatusOffset) - HeaderOffset) / (float)SideMenuItems;
+                itemHeight = (UICamera.NativeResolution.y - ((float)statusOpened * StatusOffset) - HeaderOffset) / (float)SideMenuItems;
 
                 SideMenu = new GameObject("SideMenu");
                 SideMenu.transform.parent = UICamera.transform.FindChild("Anchor (UpperLeft)");
@@ -801,7 +801,7 @@ public class TitleUIManager : MonoBehaviour
                 for (int i = 0; i < SideMenuItems; i++)
                 {
                     GameObject MenuObject = Instantiate(SideItem) as GameObject;
-                    // The item index is stored in the tag. ChangeSizeMenuSize parses it back to
+                    // The item index is stored in the tag. ChangeSideMenuSize parses it back to
                     // restack the items.
                     MenuObject.tag = i.ToString();
                     MenuObject.transform.parent = SideMenu.transform;
@@ -866,7 +866,7 @@ public class TitleUIManager : MonoBehaviour
                 break;
             case "Controls":
                 SideMenuItems = 3;
-                itemHeight = ((float)UICamera.NativeResolution.y - ((float)statusOpened * StatusOffset) - HeaderOffset) / (float)SideMenuItems;
+                itemHeight = (UICamera.NativeResolution.y - ((float)statusOpened * StatusOffset) - HeaderOffset) / (float)SideMenuItems;
 
                 SideMenu = new GameObject("SideMenu");
                 SideMenu.transform.parent = UICamera.transform.FindChild("Anchor (UpperLeft)");
@@ -954,11 +954,11 @@ public class TitleUIManager : MonoBehaviour
     {
         // HOTween hands over the OnComplete extra arguments as an object array. Its first element
         // is the object to destroy.
-        GameObject gameObject = (e.parms as object[])[0] as GameObject;
-        Destroy(gameObject);
+        GameObject target = (e.parms as object[])[0] as GameObject;
+        Destroy(target);
     }
     
-    private void ChangeSizeMenuSize(bool crunch, bool instant = false)
+    private void ChangeSideMenuSize(bool crunch, bool instant = false)
     {
         // Size SideMenu
         float itemWidth = 160f;
@@ -970,7 +970,7 @@ public class TitleUIManager : MonoBehaviour
                 continue;
             }
             int SideMenuItems = SideMenu.childCount;
-            itemHeight = ((float)UICamera.NativeResolution.y - ((float)statusOpened * StatusOffset) - HeaderOffset) / (float)SideMenuItems;
+            itemHeight = (UICamera.NativeResolution.y - ((float)statusOpened * StatusOffset) - HeaderOffset) / (float)SideMenuItems;
             foreach (Transform SideMenuItem in SideMenu)
             {
                 BoxCollider Collide = SideMenuItem.GetComponent<BoxCollider>();
@@ -1037,7 +1037,7 @@ public class TitleUIManager : MonoBehaviour
             {
                 if (statusOpened == 1) {
                     PulloutMenu.transform.FindChild("ScrollButton").GetComponent<tk2dUIScrollableArea>().ContentLength = scrollOpenLength;
-                    PulloutMenu.transform.FindChild("ScrollButton").GetComponent<tk2dUIScrollableArea>().VisibleAreaLength = 1416f - 300f;
+                    PulloutMenu.transform.FindChild("ScrollButton").GetComponent<tk2dUIScrollableArea>().VisibleAreaLength = 1416f - StatusOffset;
                     PulloutMenu.transform.FindChild("Scrollbar").GetComponent<tk2dUIScrollbar>().scrollBarLength = scrollbarOpenLength;
                 } else {
                     PulloutMenu.transform.FindChild("ScrollButton").GetComponent<tk2dUIScrollableArea>().ContentLength = scrollClosedLength;
@@ -1104,9 +1104,9 @@ public class TitleUIManager : MonoBehaviour
         if (pullOut)
         {
             statusOpened = 1;
-            // statusOpened must be set before resizing, because ChangeSizeMenuSize reads it to
+            // statusOpened must be set before resizing, because ChangeSideMenuSize reads it to
             // pick heights and lengths.
-            ChangeSizeMenuSize(true, false);
+            ChangeSideMenuSize(true, false);
 
             TweenParms tp2 = new TweenParms();
             tp2.AutoKill(true);
@@ -1118,7 +1118,7 @@ public class TitleUIManager : MonoBehaviour
             tp.AutoKill(true);
             tp.Ease(EaseType.EaseOutCubic);
             // The tray sits at y 300 when open, 0 when closed and -100 when hidden.
-            tp.Prop("localPosition", new Vector3(StatusMenu.transform.localPosition.x, 300f, StatusMenu.transform.localPosition.z));
+            tp.Prop("localPosition", new Vector3(StatusMenu.transform.localPosition.x, StatusOffset, StatusMenu.transform.localPosition.z));
             HOTween.To(StatusMenu.transform, TransitionSpeed, tp);
         }
         else
@@ -1129,7 +1129,7 @@ public class TitleUIManager : MonoBehaviour
             }
 
             statusOpened = 0;
-            ChangeSizeMenuSize(false, false);
+            ChangeSideMenuSize(false, false);
 
             TweenParms tp2 = new TweenParms();
             tp2.AutoKill(true);
@@ -1224,7 +1224,7 @@ public class TitleUIManager : MonoBehaviour
         
         MainMenuSelected = sectionName;
         // Inputs stay off until SetupSideMenu finishes. When no side menu is built, they are
-        // re-enabled right away (1177).
+        // re-enabled right away.
         DisableInputs();
         GoToMainMenu(sectionName, !projectLoaded);
 
@@ -1408,7 +1408,7 @@ public class TitleUIManager : MonoBehaviour
         DeselectComponent();
 
         if (saveView.isOpen) {
-            saveView.Hide(true, 0.33f);
+            saveView.Hide(true, TransitionSpeed);
         }
     }
 
@@ -1763,7 +1763,7 @@ public class TitleUIManager : MonoBehaviour
             Vector2 dragVec = currUIMove - startMove;
             // For layer 10 items, a drag starts only once it is mostly horizontal: more than 25
             // across while under 40 vertical. Layer 11 items start on any movement over 5. A
-            // vertical move over 40 without a start (1694) abandons the grab, so the pullout
+            // vertical move over 40 without a start abandons the grab, so the pullout
             // scroll keeps the gesture.
             if ((Mathf.Abs(dragVec.x) > 25f && Mathf.Abs(dragVec.y) < 40f) || potentialGrab.layer == 11)
             {
@@ -2218,8 +2218,7 @@ public class TitleUIManager : MonoBehaviour
                 // overwriting.
                 saveView.saveName = string.Empty;
                 codeView.titleText.text = "Untitled";
-                string jsonString = json.text;
-                LoadProgramFromJSON(jsonString);
+                LoadProgramFromJSON(json.text);
             } else {
                 Debug.LogWarning("NOT Found! " + jsonResourceName);
             }
@@ -2289,9 +2288,9 @@ public class TitleUIManager : MonoBehaviour
         // Progress is each map's percent weighted by its share of the components. For example, 30
         // and 10 components at 0.5 and 1.0 give 0.5*0.75 + 1.0*0.25 = 0.625.
         float totalComponents = componentMap.totalComponents + controlMap.totalComponents;
-        float parentPercent = (float)componentMap.totalComponents / (float)totalComponents;
-        float childPercent = (float)controlMap.totalComponents / (float)totalComponents;
-        float percentLoaded = componentMap.percentLoaded * parentPercent + controlMap.percentLoaded * childPercent;
+        float componentShare = (float)componentMap.totalComponents / totalComponents;
+        float controlShare = (float)controlMap.totalComponents / totalComponents;
+        float percentLoaded = componentMap.percentLoaded * componentShare + controlMap.percentLoaded * controlShare;
         loadingBar.SetPercent(percentLoaded);
     }
     

@@ -454,7 +454,7 @@ public class StatusTray : MonoBehaviour {
         {
             SensorType t = BrainManager.Instance.brainSensorTypes[i];
             // A sensor type of zero means no sensor, shown as dashes instead of a reading.
-            sensorFields[i].valueTextMesh.text = ((int) t) == 0 ? "----" : BrainManager.Instance.GetSensorValue(i).ToString();
+            sensorFields[i].valueTextMesh.text = t == SensorType.None ? "----" : BrainManager.Instance.GetSensorValue(i).ToString();
             switch (t)
             {
             case SensorType.Ultrasonic:

@@ -71,12 +71,12 @@ public class SoundManager : MonoBehaviour {
     voiceover = new GameObject("VoiceOver");
     voiceover.transform.parent = transform;
 
-    Object[] os = Resources.LoadAll("Sounds/Music");
-    foreach(Object o in os){
+    Object[] musicAssets = Resources.LoadAll("Sounds/Music");
+    foreach(Object o in musicAssets){
       music.Add (o.name);
     }
-    Object[] Os = Resources.LoadAll("Sounds/SFX");
-    foreach(Object o in Os){
+    Object[] sfxAssets = Resources.LoadAll("Sounds/SFX");
+    foreach(Object o in sfxAssets){
       sfx.Add (o.name);
       // Add throws on a duplicate key, so SFX names must be unique.
       timePlaying.Add(o.name, 0.0f);

@@ -151,7 +151,7 @@ public class OptionGroup : MonoBehaviour {
 		ClearSelection();
 
 		// Indices are used unchecked, so each must be within the number of buttons.
-		for (int i = indices.Count, j = 0; j < i; j++) {
+		for (int count = indices.Count, j = 0; j < count; j++) {
 			int index = indices[j].AsInt;
 			SelectOptionButton(optionButtons[index]);
 		}

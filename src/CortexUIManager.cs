@@ -63,10 +63,9 @@ public class CortexUIManager : MonoBehaviour {
 
 	void HandleOnClickUIItem (tk2dUIItem obj)
 	{
-		string name = obj.transform.name;
 		// These cases must match GameObject names exactly; renaming one in the scene silently
 		// disables its action.
-		switch (name)
+		switch (obj.transform.name)
 		{
 		case "Connect":
 			BrainManager.Instance.ReconnectBrain(false, true);

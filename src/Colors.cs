@@ -45,7 +45,6 @@ public class Colors {
 	/// matching key throws KeyNotFoundException.
 	/// </summary>
 	public static Color GetColor(ColorSet colorSet, ColorShade colorShade) {
-		string color = colorSet.ToString() + colorShade.ToString();
-		return myColors[color];
+		return myColors[colorSet.ToString() + colorShade.ToString()];
 	}
 }

@@ -25,8 +25,7 @@ public class HUDFPS : MonoBehaviour
     {               
       // display two fractional digits (f2 format)
       float fps = accum/frames;
-      string format = System.String.Format("{0:F2} FPS",fps);
-      gameObject.GetComponent<tk2dTextMesh>().text = format;         
+      gameObject.GetComponent<tk2dTextMesh>().text = System.String.Format("{0:F2} FPS",fps);         
       // Below 10 is red, below 30 yellow, otherwise green.
       if(fps < 10){
         gameObject.GetComponent<tk2dTextMesh>().color = Color.red;

@@ -54,8 +54,7 @@ public class SettingsPopup : MonoBehaviour {
 			Vector3 parentScale = parentMap.localScale;
 			// Inverse of the parent scale; a map at scale 2 gives 0.5 here. A zero parent axis
 			// would divide by zero.
-			Vector3 myScale = new Vector3(1 / parentScale.x, 1 / parentScale.y, 1 / parentScale.z);
-			transform.localScale = myScale;
+			transform.localScale = new Vector3(1 / parentScale.x, 1 / parentScale.y, 1 / parentScale.z);
 
 		}
 	}
